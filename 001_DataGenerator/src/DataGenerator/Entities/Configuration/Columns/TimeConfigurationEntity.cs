@@ -1,0 +1,9 @@
+using SharedComponents.Common.Enums;
+
+namespace DataGenerator.Entities.Configuration.Columns
+{
+    public class TimeConfigurationEntity : ColumnConfigurationEntity
+    {
+        public DateTimePrecision SelectedPrecision { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace DataGenerator.Entities.Configuration
+{
+    public abstract class DetailConfigurationEntity
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace DataGenerator.Entities
+{
+    public class ProgressEntity
+    {
+        public int NumberOfDone { get; set; }
+    }
+}

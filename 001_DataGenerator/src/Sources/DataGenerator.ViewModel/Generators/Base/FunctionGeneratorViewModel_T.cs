@@ -1,0 +1,189 @@
+using DataGenerator.Entities;
+using DataGenerator.Entities.Generators;
+using DataGenerator.Resources.Languages;
+using DataGenerator.Resources.Messages;
+using DataGenerator.ViewModel.Details;
+using Microsoft.CSharp;
+using System;
+using System.CodeDom.Compiler;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Text;
+
+namespace DataGenerator.ViewModel.Generators.Base
+{
+    public abstract class FunctionGeneratorViewModel<ParentVMType, TEntity> : NullAndDefaultGeneratorViewModel<ParentVMType, TEntity>
+        where ParentVMType : ColumnDetailViewModel
+        where TEntity : IntFunctionEntity, new()
+    {
+        #region Private fields
+        protected const string DYNAMIC_NAMESPACE = "DynamicCodeToCompileNamespace";
+        protected const string DYNAMIC_CLASS = "DynamicCodeToCompileClass";
+        protected const string DYNAMIC_METHOD = "DynamicFunction";
+        #endregion
+
+        #region properties
+        protected abstract double FormatValueByRounding(double newValue);
+        protected MethodInfo CompiledMethod { get; set; }
+        protected double? CurrentValue { get; set; }
+        public override string Description => Languages.DescFunctionGenerator;
+        public override string GeneratorName => Languages.genFunction;
+        #endregion
+
+        public FunctionGeneratorViewModel(ParentVMType columnDetailVM) : base(columnDetailVM)
+        {
+            Data.Function = string.Empty;
+            Data.PercentOfNullValues = 0.ToString();
+            Data.PercentOfDefaultValues = 0.ToString();
+            Data.Start = 0.ToString();
+            Data.Step = 1.ToString();
+        }
+        public override List<string> GenerateValues(int numberOfRows)
+        {
+            var values = new List<string>(numberOfRows);
+            double step = double.Parse(Data.Step);
+
+            if (CurrentValue == null)    // This condition can be helpful to generate a new set of data in the future.
+            {
+                CurrentValue = double.Parse(Data.Start);
+            }
+
+            ValueWithKey func(int i) =>
+                new ValueWithKey(GenerateNewFunctionValue(CurrentValue.Value, step));
+
+            AddValues(values, numberOfRows, func);
+
+            return values;
+        }
+
+        public override void ClearGeneratedData()
+        {
+            base.ClearGeneratedData();
+            CurrentValue = null;
+        }
+
+        public override int GetNumberOfUniqueValues()
+        {
+            return int.MaxValue;
+        }
+
+        #region Error & Warning messages
+        public override List<string> GetErrorMessages()
+        {
+            List<string> errors = base.GetErrorMessages();
+
+            if (errors.Count == 0)
+            {
+                TryCompileFunction(errors);
+            }
+            if (errors.Count == 0)
+            {
+                TryRunFunction(errors);
+            }
+            return errors;
+        }
+
+        public override List<string> GetWarningMessages()
+        {
+            List<string> warnings = base.GetWarningMessages();
+            warnings.Add(string.Format(Messages.WarningFunctionGenerator, Column.Name));
+            return warnings;
+        }
+        #endregion
+
+        private string GenerateNewFunctionValue(double x, double step)
+        {
+            double y = (double)CompiledMethod.Invoke(null, new object[] { x });
+            CurrentValue += step;
+            double valueAsDouble = FormatValueByRounding(y);
+            return valueAsDouble.ToString();
+        }
+        private void TryRunFunction(List<string> errors)
+        {
+            try
+            {
+                double x = double.Parse(Data.Start);
+                CompiledMethod.Invoke(null, new object[] { x });
+            }
+            catch (Exception)
+            {
+                errors.Add(string.Format(Messages.ErrorFunctionGeneratorCouldNotRunForStartValue, Column.Name));
+            }
+        }
+        private void TryCompileFunction(List<string> errors)
+        {
+            try
+            {
+                string codeToCompile = GetCodeToCompile();
+                CompiledMethod = CompileAndGetMethod(codeToCompile);
+            }
+            catch (Exception)
+            {
+                errors.Add(string.Format(Messages.ErrorFunctionGeneratorCouldNotCompile, Column.Name));
+            }
+        }
+
+        private string GetCodeToCompile()
+        {
+            string codeToCompile = @"
+                using System;
+
+                namespace DynamicCodeToCompileNamespace
+                {
+                    public class DynamicCodeToCompileClass
+                    {
+                        public static double DynamicFunction(double x)
+                        {
+                            return " + Data.Function + @";
+                        }
+                    }
+                }";
+            return codeToCompile;
+        }
+
+        private MethodInfo CompileAndGetMethod(string codeToCompile)
+        {
+            var csharpCompiler = new CSharpCodeProvider();
+            CompilerParameters parameters = new CompilerParameters()
+            {
+                GenerateInMemory = true,
+                GenerateExecutable = false
+            };
+            CompilerResults codeCompilerResult = csharpCompiler.CompileAssemblyFromSource(parameters, codeToCompile);
+            ValidateCompiledCodeErrors(codeCompilerResult);
+            string fullClassName = DYNAMIC_NAMESPACE + "." + DYNAMIC_CLASS;
+            return codeCompilerResult.CompiledAssembly.GetType(fullClassName).GetMethod(DYNAMIC_METHOD);
+        }
+
+        private void ValidateCompiledCodeErrors(CompilerResults results)
+        {
+            if (results.Errors.HasErrors)
+            {
+                StringBuilder sb = new StringBuilder();
+                foreach (CompilerError error in results.Errors)
+                {
+                    sb.AppendLine(String.Format("Error ({0}): {1}", error.ErrorNumber, error.ErrorText));
+                }
+                throw new InvalidOperationException(sb.ToString());
+            }
+        }
+
+        #region Validations
+
+        public override string this[string columnName]
+        {
+            get
+            {
+                if (columnName == "Start")
+                    return Check(columnName).Double();
+                if (columnName == "Step")
+                    return Check(columnName).Double();
+                if (columnName == "Function")
+                    return Check(columnName).Length(1);
+
+                return base[columnName];
+            }
+        }
+        #endregion
+    }
+}

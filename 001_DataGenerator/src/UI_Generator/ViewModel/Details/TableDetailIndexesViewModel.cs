@@ -1,0 +1,20 @@
+using SharedComponents.WpfEntities;
+using DataGenerator.ViewModel.StartUp;
+
+namespace DataGenerator.ViewModel.Details
+{
+    public class TableDetailIndexesViewModel : BaseViewModel
+    {
+        #region Properties
+        public TableWpfEntity Table { get; set; }
+        public TableDetailViewModel ParentVM { get; set; }
+        #endregion Properties
+
+        #region Constructors
+        public TableDetailIndexesViewModel(TableDetailViewModel parentVM) {
+            ParentVM = parentVM;
+            Table = ParentVM.Table;
+        }
+        #endregion Constructors
+    }
+}

@@ -1,0 +1,12 @@
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+using DataGenerator.DataAccess;
+
+namespace ConsoleApp1.Migrations
+{
+    [DbContext(typeof(DbModel))]
+    [Migration("20170708173018_InitialCreate")]
+    internal class InitialCreate
+    {
+    }
+}

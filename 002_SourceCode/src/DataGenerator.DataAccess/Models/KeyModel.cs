@@ -1,0 +1,7 @@
+namespace DataGenerator.DataAccess.Models
+{
+    public abstract class KeyModel
+    {
+        public int Id { get; set; }
+    }
+}

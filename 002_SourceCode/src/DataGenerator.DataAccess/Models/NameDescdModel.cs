@@ -1,0 +1,7 @@
+namespace DataGenerator.DataAccess.Models
+{
+    public abstract class NameDescdModel : NameModel
+    {
+        public string Description { get; set; }
+    }
+}

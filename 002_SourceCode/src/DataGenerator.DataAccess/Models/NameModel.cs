@@ -1,0 +1,7 @@
+namespace DataGenerator.DataAccess.Models
+{
+    public abstract class NameModel : KeyModel
+    {
+        public string Name { get; set; }
+    }
+}

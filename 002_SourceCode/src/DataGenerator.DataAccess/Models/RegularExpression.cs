@@ -1,0 +1,7 @@
+namespace DataGenerator.DataAccess.Models
+{
+    public class RegularExpression : NameDescdModel
+    {
+        public string Definition { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+using Microsoft.EntityFrameworkCore;
+
+namespace DataGenerator.DataAccess.Common
+{
+    public abstract class BaseDal
+    {
+    }
+}

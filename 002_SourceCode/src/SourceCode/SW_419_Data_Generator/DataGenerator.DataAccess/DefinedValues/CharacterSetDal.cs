@@ -1,0 +1,11 @@
+using DataGenerator.DataAccess.Common;
+using DataGenerator.DataAccess.Models;
+using Microsoft.EntityFrameworkCore;
+using static System.String;
+
+namespace DataGenerator.DataAccess.DefinedValues
+{
+    public class CharacterSetDal : CrudNameDal<CharacterSet>
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using SharedComponents.Interfaces;
+
+namespace DataLoaders.Entities.Db
+{
+    public interface ICountableEntity : INameDbEntity
+    {
+        long? NumberOfExistingRows { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace DataLoaders.Helpers
+{
+    public enum ArgumentKeyword
+    {
+        OBJECT = 1,
+        SEEK = 2,
+        WHERE = 3,
+    }
+}

@@ -1,0 +1,8 @@
+namespace DataLoaders.SchemaComparison
+{
+    public interface ICompareElement
+    {
+        string ElementName { get; }
+        string Key { get; }
+    }
+}

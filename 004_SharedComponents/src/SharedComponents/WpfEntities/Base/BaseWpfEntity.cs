@@ -1,0 +1,6 @@
+namespace SharedComponents.WpfEntities.Base
+{
+    public class BaseWpfEntity : BaseNotifyObject
+    {
+    }
+}
