@@ -344,7 +344,7 @@ namespace DataLoaders
                     //If pointed table is the same table a self join is required
                     if (fk.EndOneTable == fk.EndTwoTable)
                     {
-                        fk.Relationship = ForeignKeyType.SELF_JOIN;
+                        fk.Relationship = ForeignKeyType.Hierarchy;
                         continue;
                     }
 
@@ -355,7 +355,7 @@ namespace DataLoaders
                         continue;
                     }
 
-                    fk.Relationship = ForeignKeyType.ONE_TO_ONE;
+                    fk.Relationship = ForeignKeyType.OneToMany;
                 }
 
                 //WHen a pkfk exist it can be 1..n or n..n
@@ -364,13 +364,13 @@ namespace DataLoaders
                     //If al FK & FPK point to the same table it is a n..n
                     if (AreAllFkPKPointingTheSameTable(pkfks))
                     {
-                        pkfks.ForEach(x => x.Relationship = ForeignKeyType.MANY_TO_MANY);
+                        pkfks.ForEach(x => x.Relationship = ForeignKeyType.OneToZero);
                     }
 
                     //If all FK & FPK does not point to the same table it is a 1..n, just mark everythign as 1..n
                     else
                     {
-                        pkfks.ForEach(x => x.Relationship = ForeignKeyType.ONE_TO_ONE);
+                        pkfks.ForEach(x => x.Relationship = ForeignKeyType.OneToMany);
                     }
                 }
             }

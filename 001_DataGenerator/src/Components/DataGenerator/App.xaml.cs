@@ -1,15 +1,13 @@
 using DataGenerator.Common;
 using DataGenerator.Common.Helper;
+using SharedComponents.Common.Helpers;
 using DataGenerator.Entities.Configuration;
-using DataGenerator.Entities.Entities;
 using DataGenerator.Resources.Messages;
 using DataLoaders;
 using SharedComponents.Common;
-using SharedComponents.Common.Controls;
 using SharedComponents.Common.Enums;
 using SharedComponents.Common.Extensions;
 using SharedComponents.Common.Logging;
-using SharedComponents.Common.Security;
 using SharedComponents.WpfEntities;
 using System;
 using System.Security.Principal;
@@ -46,6 +44,15 @@ namespace DataGenerator
             LoadExtendedLoggingConfiguration();
             _appStart = DateTime.Now;
             log4net.Config.XmlConfigurator.Configure();
+            // created before the main window, whose view models wait on them
+            InitializeTelemetryTask = Task.Run(() =>
+            {
+                InitializeTelemetry();
+            });
+            DatabaseInitializationTask = Task.Run(() =>
+            {
+                return InitDataGeneratorDatabase();
+            });
             InitializationTask = Task.Run(() => { InitializeData(); });
 
             base.OnStartup(e);
@@ -121,7 +128,7 @@ namespace DataGenerator
                 result.ErrorConnectingToDb = true;
                 if (InitializeTelemetryTask?.IsCompleted == true)
                 {
-                    Logger.Exception(e);
+                    Logger.Exception(e, TelemetryGroup.HandledException);
                 }
             }
 
@@ -201,7 +208,7 @@ namespace DataGenerator
         private void LogApplicationEnd()
         {
             var usefullDuration = DateTime.Now - _appStart;
-            var telemetryData = new TelemetryData() { { "Duration", usefullDuration.Format(), true } };
+            var telemetryData = new TelemetryData("Duration", usefullDuration.Format());
             Telemetry.Info("App End", TelemetryGroup.AppEnd, telemetryData);
             Telemetry.Dispose();
         }
@@ -210,16 +217,6 @@ namespace DataGenerator
         {
             try
             {
-                InitializeTelemetryTask = Task.Run(() =>
-                {
-                    InitializeTelemetry();
-                });
-
-                DatabaseInitializationTask = Task.Run(() =>
-                {
-                    return InitDataGeneratorDatabase();
-                });
-                
                 AppDomain.CurrentDomain.UnhandledException += CurrentDomain_UnhandledException;
                 Application.Current.DispatcherUnhandledException += Current_DispatcherUnhandledException;
 
@@ -238,7 +235,7 @@ namespace DataGenerator
             }
             catch (Exception excepcion)
             {
-                Logger.Exception(excepcion);
+                Logger.Exception(excepcion, TelemetryGroup.AppStart);
                 Application.Current.Dispatcher.Invoke(() => MessageBox.Show(excepcion.ToString()));
             }
         }
@@ -253,7 +250,7 @@ namespace DataGenerator
             catch (Exception excepcion)
             {
                 MessageBox.Show(excepcion.ToString());
-                Logger.Exception(excepcion);
+                Logger.Exception(excepcion, TelemetryGroup.AppStart);
                 return false;
             }
         }

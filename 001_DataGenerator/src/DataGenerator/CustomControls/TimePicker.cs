@@ -6,6 +6,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using DataGenerator.Common.Helper;
+using SharedComponents.Common.Helpers;
 
 namespace DataGenerator.CustomControls
 {
@@ -59,7 +60,7 @@ namespace DataGenerator.CustomControls
 
         public bool ShowMinutes => this.Precision < DateTimePrecision.Minutes;
         public bool ShowSeconds => this.Precision < DateTimePrecision.Seconds;
-        public bool ShowMiliseconds => this.Precision < DateTimePrecision.Miliseconds;
+        public bool ShowMiliseconds => this.Precision < DateTimePrecision.Milliseconds;
 
         /// <summary>
         /// Datetime precission for display

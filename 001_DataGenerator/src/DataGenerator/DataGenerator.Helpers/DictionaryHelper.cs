@@ -18,7 +18,7 @@ namespace DataGenerator.Helpers
         {
             return new List<ColumnDataType>
             {
-                ColumnDataType.None,
+                ColumnDataType.Unknown,
                 ColumnDataType.VarChar,
                 ColumnDataType.UniqueIdentifier,
                 ColumnDataType.SmallInt,
@@ -42,7 +42,7 @@ namespace DataGenerator.Helpers
                 ColumnDataType.NChar,
                 ColumnDataType.NText,
                 ColumnDataType.NVarChar,
-                ColumnDataType.ImageFile,
+                ColumnDataType.FileContent,
                 ColumnDataType.Bit
             };
         }
@@ -72,7 +72,7 @@ namespace DataGenerator.Helpers
                 return ChangeMinMaxOnUpdate(oldValue, newValue, dict, ConvertToBinarySize, ConvertLong);
             else if (IsNotComparableType(dict.DataType))
                 return false;
-            else if (dict.DataType == ColumnDataType.ImageFile)
+            else if (dict.DataType == ColumnDataType.FileContent)
                 return ChangeMinMaxOnUpdate(oldValue, newValue, dict, ConvertToBinarySizeFromFilePath, ConvertLong);
             throw new NotSupportedException("Not supported");
         }
@@ -101,7 +101,7 @@ namespace DataGenerator.Helpers
                 return ChangeMinMaxOnDelete(oldValue, dict, ConvertToBinarySize, ConvertLong);
             else if (IsNotComparableType(dict.DataType))
                 return false;
-            else if (dict.DataType == ColumnDataType.ImageFile)
+            else if (dict.DataType == ColumnDataType.FileContent)
                 return ChangeMinMaxOnDelete(oldValue, dict, ConvertToBinarySizeFromFilePath, ConvertLong);
             else
                 throw new NotSupportedException("Not supported");
@@ -132,7 +132,7 @@ namespace DataGenerator.Helpers
                 return IsDictionaryWithinMinMaxRange(min, max, dict, ConvertLong);
             else if (IsNotComparableType(dict.DataType))
                 return false;
-            else if (dict.DataType == ColumnDataType.ImageFile)
+            else if (dict.DataType == ColumnDataType.FileContent)
                 return IsDictionaryWithinMinMaxRange(min, max, dict, ConvertLong);
             throw new NotSupportedException("Not supported");
         }
@@ -161,7 +161,7 @@ namespace DataGenerator.Helpers
                 return ChangeMinMaxOnAdd(value.Value, dict, ConvertToBinarySize, ConvertLong);
             else if (IsNotComparableType(dict.DataType))
                 return false;
-            else if (dict.DataType == ColumnDataType.ImageFile)
+            else if (dict.DataType == ColumnDataType.FileContent)
                 return ChangeMinMaxOnAdd(value.Value, dict, ConvertToBinarySizeFromFilePath, ConvertLong);
             else
                 throw new NotSupportedException("Not supported");
@@ -189,7 +189,7 @@ namespace DataGenerator.Helpers
                 FillDictionaryMinMax(dict, ConvertToBinarySize);
             else if (IsNotComparableType(dict.DataType))
                 return;
-            else if (dict.DataType == ColumnDataType.ImageFile)
+            else if (dict.DataType == ColumnDataType.FileContent)
                 FillDictionaryMinMax(dict, ConvertToBinarySizeFromFilePath);
             else
                 throw new NotSupportedException("Not supported");
@@ -384,7 +384,7 @@ namespace DataGenerator.Helpers
 
         private static bool IsBinary(ColumnDataType dataType)
         {
-            return dataType == ColumnDataType.Binary || dataType == ColumnDataType.Image || dataType == ColumnDataType.Timestamp || dataType == ColumnDataType.VarBinary;
+            return dataType == ColumnDataType.Binary || dataType == ColumnDataType.Image || dataType == ColumnDataType.TimeStamp || dataType == ColumnDataType.VarBinary;
         }
 
         private static bool IsString(ColumnDataType dataType)

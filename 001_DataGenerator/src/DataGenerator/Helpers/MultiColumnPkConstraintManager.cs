@@ -1,5 +1,4 @@
 using DataGenerator.ViewModel.Details;
-using DataGenerator.ViewModel.Generators.Interface;
 using SharedComponents.DataContainers.Common;
 using SharedComponents.WpfEntities;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using DataGenerator.Resources.Exceptions;
 using DataGenerator.Resources.Messages;
 using DataGenerator.ViewModel.Columns;
 using DataGenerator.ViewModel.Details;

@@ -1,4 +1,3 @@
-using DataGenerator.ValidationErrorLists;
 using DataGenerator.ViewModel.Progress;
 using DataGenerator.Validators;
 using System.Threading.Tasks;

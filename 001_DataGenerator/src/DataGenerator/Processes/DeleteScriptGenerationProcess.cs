@@ -1,7 +1,5 @@
 using SharedComponents.WpfEntities;
-using SharedComponents.ScriptGenerators;
 using SharedComponents.DataContainers;
-using SharedComponents.UiModels;
 using System.Windows;
 
 namespace DataGenerator.Processes

@@ -74,7 +74,7 @@ namespace DataGenerator
             {
                 ViewModel.LicenceKeyViewVisibility = Visibility.Collapsed;
                 MessageBox.Show(
-                    string.Format(Resources.Languages.Languages.InfoActivationSuccess, result.LicenceVersion),
+                    string.Format(DataGenerator.Resources.Languages.Languages.InfoActivationSuccess, result.LicenceVersion),
                     "Information",
                     MessageBoxButton.OK);
             }
@@ -249,7 +249,7 @@ namespace DataGenerator
         {
             try
             {
-                Process.Start(Settings.ScriptFolder);
+                Process.Start(new ProcessStartInfo(Settings.ScriptFolder) { UseShellExecute = true });
                 Telemetry.Feature("OpenScriptFolder", TelemetryGroup.GeneratorFeatures);
             }
             catch (Exception)

@@ -1,4 +1,3 @@
-using DataGenerator.Common.Interfaces;
 using DataGenerator.Entities.Configuration;
 using DataGenerator.Entities.Configuration.Columns;
 using DataGenerator.Helpers;
@@ -476,7 +475,7 @@ namespace DataGenerator.ViewModel.Details
 				return false;
 			switch (Column.Type)
 			{
-				case ColumnDataType.None:
+				case ColumnDataType.Unknown:
 				case ColumnDataType.Image:
 				case ColumnDataType.Text:
 				case ColumnDataType.NText:

@@ -103,7 +103,7 @@ namespace DataGenerator.ViewModel.Details
 		/// </summary>
 		public void SetDefaultScriptFolder()
 		{
-			ScriptFolder = Common.Helper.ScriptHelper.GetDefaultPathToScriptFolder();
+			ScriptFolder = DataGenerator.Common.Helper.ScriptHelper.GetDefaultPathToScriptFolder();
 		}
 
 		/// <summary>

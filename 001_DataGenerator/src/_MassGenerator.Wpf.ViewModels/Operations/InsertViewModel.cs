@@ -1,14 +1,6 @@
 using DataGenerator.Common.Enums;
 using DataGenerator.Common.Helper;
 using DataGenerator.Entities.Configuration.Columns;
-using DataGenerator.Generators.Dictionaries.GeneratorSpecific;
-using DataGenerator.Generators.Dictionaries;
-using DataGenerator.Generators.Fixed;
-using DataGenerator.Generators.MakeSense;
-using DataGenerator.Generators.Numbers;
-using DataGenerator.Generators.Times;
-using DataGenerator.Generators.Uids;
-using DataGenerator.Generators.XmlGenerator;
 using DataGenerator.Helpers;
 using DataGenerator.Processes;
 using DataGenerator.Resources.Messages;
@@ -22,13 +14,11 @@ using SharedComponents.Common.Enums;
 using SharedComponents.Common.Extensions;
 using SharedComponents.Common.Helpers;
 using SharedComponents.Common.Logging;
-using SharedComponents.UI.Controls;
 using SharedComponents.WpfEntities;
 using SharedComponents.WpfEntities.Base;
 using DataLoaders;
 using DataLoaders.Sql;
 using Newtonsoft.Json;
-using MahApps.Metro.Controls.Dialogs;
 using System;
 using System.Collections.ObjectModel;
 using System.Data;
@@ -688,7 +678,7 @@ namespace DataGenerator.ViewModel.Operations
         {
             ProfilingResultTreeNode = null;
 
-            _treeBuilder.ShowProfilingResults(show: false);
+            _treeBuilder.ShowProfilingResults(showResults: false);
         }
 
         public void CollapseAll()
@@ -1680,7 +1670,7 @@ namespace DataGenerator.ViewModel.Operations
             {
                 detailViewModel = new NumericViewModel(column);
             }
-            else if (column.Type == ColumnDataType.Guid)
+            else if (column.Type == ColumnDataType.UniqueIdentifier)
             {
                 detailViewModel = new GuidViewModel(column);
             }
@@ -1695,7 +1685,7 @@ namespace DataGenerator.ViewModel.Operations
         private void ManageProfilingResultsInTreeView()
         {
             GetCachedDetailVM<ProfilingResultsDetailViewModel>(ProfilingResultTreeNode).Results = this.ProfilingResultTreeNode;
-            _treeBuilder.ShowProfilingResults(show: true);
+            _treeBuilder.ShowProfilingResults(showResults: true);
 
             SelectTreeNode(ProfilingResultTreeNode);
 
@@ -1725,10 +1715,10 @@ namespace DataGenerator.ViewModel.Operations
         private bool IsStringColumn(ColumnWpfEntity column)
         {
             return
-                column.Type == ColumnDataType.Varchar
+                column.Type == ColumnDataType.VarChar
                 || column.Type == ColumnDataType.Char
                 || column.Type == ColumnDataType.NChar
-                || column.Type == ColumnDataType.NVarchar
+                || column.Type == ColumnDataType.NVarChar
                 || column.Type == ColumnDataType.Text
                 || column.Type == ColumnDataType.NText;
         }
@@ -2205,7 +2195,7 @@ namespace DataGenerator.ViewModel.Operations
             }
             foreach (BaseColumnGeneratorViewModel generator in vm.SelectedGeneratorsVMs)
             {
-                if (generator.Source == DataSource.Database
+                if (generator.Source == DataSource.SqlServer
                     && !(generator is IDictionaryGeneratorViewModel)
                     && !(generator is IFixedValueGeneratorViewModel))
                 {

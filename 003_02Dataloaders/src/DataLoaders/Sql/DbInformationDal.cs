@@ -1381,7 +1381,7 @@ namespace DataLoaders.Sql
                         trigger.IsAfter = reader.GetInt32(reader.GetOrdinal("isafter")) == 1;
                         trigger.IsInsteadOf = reader.GetInt32(reader.GetOrdinal("isinsteadof")) == 1;
                         trigger.IsDisabled = reader.GetInt32(reader.GetOrdinal("disabled")) == 1;
-                        trigger.ObjectId = reader.GetInt32(reader.GetOrdinal("object_id")) == 1;
+                        trigger.ObjectId = reader.GetInt32(reader.GetOrdinal("object_id"));
 
                         db[tableFullName].Triggers.Add(trigger);
                     }

@@ -1,6 +1,9 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Text;
 using System.Windows;
+using DataGenerator.Common.Helper;
 using SharedComponents.Common.Enums;
 
 namespace SharedComponents.Common.Helpers
@@ -8,6 +11,8 @@ namespace SharedComponents.Common.Helpers
     public static class Converter
     {
         public static Encoding ConverterEncoding { get; set; }
+
+        private static List<OffsetHelper> _existingOffsets;
 
         static Converter()
         {
@@ -69,6 +74,43 @@ namespace SharedComponents.Common.Helpers
             return byteArray;
         }
 
+        /// <summary>
+        /// Bytes of a binary value written as hex ("0x1F..."), as bits ("0101...") or as Base64
+        /// </summary>
+        public static byte[] ConvertBinaryStringRepresentationToByteArray(string value)
+        {
+            if (value.StartsWith("0x", StringComparison.OrdinalIgnoreCase))
+            {
+                var hex = value.Substring(2);
+                return Convert.FromHexString(hex.PadLeft(hex.Length + hex.Length % 2, '0'));
+            }
+
+            if (value.All(x => x == '0' || x == '1'))
+            {
+                var bits = value.PadLeft((value.Length + 7) / 8 * 8, '0');
+                return Enumerable.Range(0, bits.Length / 8).Select(i => Convert.ToByte(bits.Substring(i * 8, 8), 2)).ToArray();
+            }
+
+            return Convert.FromBase64String(value);
+        }
+
+        public static int GetMinimalValue(int first, int second)
+        {
+            return Math.Min(first, second);
+        }
+
+        /// <summary>
+        /// UTC offsets of the system time zones (with the zones' names), read once
+        /// </summary>
+        public static List<OffsetHelper> GetExistingOffsets()
+        {
+            return _existingOffsets ??= TimeZoneInfo.GetSystemTimeZones()
+                .GroupBy(x => x.BaseUtcOffset)
+                .OrderBy(x => x.Key)
+                .Select(x => new OffsetHelper { Offset = x.Key, TimeZones = string.Join(Environment.NewLine, x.Select(z => z.DisplayName)) })
+                .ToList();
+        }
+
         public static string FormatToNumbers(string value)
         {
             return FormatByteArrayValuesToString(ParseBytes(value));
@@ -118,7 +160,7 @@ namespace SharedComponents.Common.Helpers
         {
             switch (precision)
             {
-                case DateTimePrecision.Miliseconds:
+                case DateTimePrecision.Milliseconds:
                     return FormatDate(date, offset, date.Hour, date.Minute, date.Second, date.Millisecond);
                 case DateTimePrecision.Seconds:
                     return FormatDate(date, offset, date.Hour, date.Minute, date.Second, 0);
@@ -172,7 +214,7 @@ namespace SharedComponents.Common.Helpers
         {
             switch (precision)
             {
-                case DateTimePrecision.Miliseconds:
+                case DateTimePrecision.Milliseconds:
                     return FormatTime(time.Days, time.Hours, time.Minutes, time.Seconds, time.Milliseconds);
                 case DateTimePrecision.Seconds:
                     return FormatTime(time.Days, time.Hours, time.Minutes, time.Seconds, 0);

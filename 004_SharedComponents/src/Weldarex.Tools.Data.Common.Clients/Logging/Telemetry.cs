@@ -6,6 +6,7 @@ using Microsoft.ApplicationInsights;
 using Microsoft.ApplicationInsights.DataContracts;
 using Microsoft.ApplicationInsights.Extensibility;
 using SharedComponents.Common.Enums;
+using SharedComponents.Common.Extensions;
 
 namespace SharedComponents.Common.Logging
 {

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using DataGenerator.Common.Helper;
+using SharedComponents.Common.Helpers;
 
 namespace DataGenerator.CustomControls
 {

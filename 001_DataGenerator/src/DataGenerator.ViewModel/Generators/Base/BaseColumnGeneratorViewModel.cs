@@ -4,7 +4,6 @@ using DataGenerator.ViewModel.Details;
 using DataGenerator.ViewModel.StartUp;
 using SharedComponents.Common.Enums;
 using SharedComponents.Interfaces;
-using SharedComponents.Interfaces.DataExport;
 using SharedComponents.WpfEntities;
 using SharedComponents.WpfEntities.Validations;
 using System;

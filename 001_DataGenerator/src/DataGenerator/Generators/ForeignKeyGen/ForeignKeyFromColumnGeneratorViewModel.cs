@@ -88,7 +88,7 @@ namespace DataGenerator.ViewModel.Generators.ForeignKeyGen
 
         private void ConfigureForFk()
         {
-            Data.Source = DataSource.Table;
+            Data.Source = DataSource.DATABASE;
             DataManager.ChangeValueWithoutReload = true;
             Data.NumberOfDuplicates = DefaultNumberOfDuplicates;
             Data.Table = ParentVM.Fk.EndOneTable;

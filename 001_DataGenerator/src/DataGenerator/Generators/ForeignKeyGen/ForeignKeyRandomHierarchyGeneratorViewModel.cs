@@ -62,7 +62,7 @@ namespace DataGenerator.ViewModel.Generators.ForeignKeyGen
             Data.MaxNestingLevel = DefaultValues.HierarchyMaxNestingLevel;
             Data.PercentOfNullRoots = DefaultValues.HierarchyPercentOfNullRoots;
 
-            VisibilityPercentOfNullRoots = Common.Helper.Converter.ParseVisibility(Column.IsNullable);
+            VisibilityPercentOfNullRoots = SharedComponents.Common.Helpers.Converter.ParseVisibility(Column.IsNullable);
         }
 
 

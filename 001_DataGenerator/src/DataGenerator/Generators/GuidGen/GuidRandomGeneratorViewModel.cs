@@ -37,7 +37,7 @@ namespace DataGenerator.ViewModel.Generators.GuidGen
 
             Func<int, ValueWithKey> valueMethod =
                 (int i) => new ValueWithKey(
-                    value: Guid.NewGuid().ToString());
+                    newValue: Guid.NewGuid().ToString());
 
             AddValues(values, numberOfRows, valueMethod);
 

@@ -51,7 +51,7 @@ namespace DataGenerator.ViewModel.Generators.IntGen
 
             Func<int, ValueWithKey> valueMethod =
                 (int i) => new ValueWithKey(
-                    value: CommonHelper.LongRandom(min, max, Rand).ToString());
+                    newValue: CommonHelper.LongRandom(min, max, Rand).ToString());
 
             AddValues(values, numberOfRows, valueMethod);
 

@@ -1,4 +1,3 @@
-using DataGenerator.Interfaces.Helpers;
 using DataGenerator.ViewModel.StartUp;
 using System;
 using System.Collections.Generic;
@@ -84,9 +83,9 @@ namespace DataGenerator.Helpers
             }
             else 
             {
-                SelectedOrder = SharedComponents.Default.DefaultValues.ColumnGeneratorOrderType;
+                SelectedOrder = DefaultValues.ColumnGeneratorOrderType;
             }
-            SelectedQuantity = SharedComponents.Default.DefaultValues.ColumnGeneratorQuantityType;
+            SelectedQuantity = DefaultValues.ColumnGeneratorQuantityType;
         }
 
         public void PrepareNewBatch(int numberOfDataToGenerate)

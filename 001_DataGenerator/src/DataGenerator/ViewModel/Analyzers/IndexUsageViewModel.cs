@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Controls;
-using DataGenerator.Helpers.Settings;
+using static DataGenerator.Helpers.Settings;
 using DataGenerator.ViewModel.StartUp;
 using DataLoaders;
 using SharedComponents.Common.Enums;

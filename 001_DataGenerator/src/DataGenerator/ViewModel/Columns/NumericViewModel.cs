@@ -2,7 +2,6 @@ using DataGenerator.Helpers;
 using DataGenerator.ViewModel.Generators.Base;
 using DataGenerator.ViewModel.Generators.NumericGen;
 using SharedComponents.Common.Enums;
-using SharedComponents.Properties;
 using SharedComponents.WpfEntities;
 using System.Collections.Generic;
 

@@ -182,12 +182,43 @@ namespace DataGenerator.ViewModel.Common
                         ColumnDataType.BigInt,
                         ColumnDataType.Decimal
                     };
-                case ColumnDataType.Varbinary:
+                case ColumnDataType.Integer:
+                    return new List<ColumnDataType>
+                    {
+                        ColumnDataType.TinyInt,
+                        ColumnDataType.SmallInt,
+                        ColumnDataType.Int,
+                        ColumnDataType.BigInt
+                    };
+                case ColumnDataType.Number:
+                    return new List<ColumnDataType>
+                    {
+                        ColumnDataType.TinyInt,
+                        ColumnDataType.SmallInt,
+                        ColumnDataType.Int,
+                        ColumnDataType.BigInt,
+                        ColumnDataType.Decimal,
+                        ColumnDataType.Numeric,
+                        ColumnDataType.Float,
+                        ColumnDataType.Real,
+                        ColumnDataType.Money,
+                        ColumnDataType.SmallMoney
+                    };
+                case ColumnDataType.Date:
+                    return new List<ColumnDataType>
+                    {
+                        ColumnDataType.Date,
+                        ColumnDataType.DateTime,
+                        ColumnDataType.DateTime2,
+                        ColumnDataType.SmallDateTime,
+                        ColumnDataType.DateTimeOffset
+                    };
+                case ColumnDataType.VarBinary:
                 case ColumnDataType.Binary:
                     return new List<ColumnDataType>
                     {
                         ColumnDataType.Binary,
-                        ColumnDataType.Varbinary
+                        ColumnDataType.VarBinary
                     };
                 case ColumnDataType.Time:
                     return new List<ColumnDataType>
@@ -200,7 +231,7 @@ namespace DataGenerator.ViewModel.Common
                         ColumnDataType.Time,
                         ColumnDataType.DateTime
                     };
-                case ColumnDataType.Varchar:
+                case ColumnDataType.VarChar:
                     return new List<ColumnDataType>
                     {
                         ColumnDataType.TinyInt,
@@ -208,10 +239,10 @@ namespace DataGenerator.ViewModel.Common
                         ColumnDataType.BigInt,
                         ColumnDataType.Decimal,
                         ColumnDataType.Binary,
-                        ColumnDataType.Varbinary,
-                        ColumnDataType.Varchar
+                        ColumnDataType.VarBinary,
+                        ColumnDataType.VarChar
                     };
-                case ColumnDataType.NVarchar:
+                case ColumnDataType.NVarChar:
                     return new List<ColumnDataType>
                     {
                         ColumnDataType.TinyInt,
@@ -219,9 +250,9 @@ namespace DataGenerator.ViewModel.Common
                         ColumnDataType.BigInt,
                         ColumnDataType.Decimal,
                         ColumnDataType.Binary,
-                        ColumnDataType.Varbinary,
-                        ColumnDataType.Varchar,
-                        ColumnDataType.NVarchar
+                        ColumnDataType.VarBinary,
+                        ColumnDataType.VarChar,
+                        ColumnDataType.NVarChar
                     };
                 case ColumnDataType.Char:
                 case ColumnDataType.NChar:

@@ -4,7 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using DataGenerator.Views.DefinedValues;
-using Excel;
+using ExcelDataReader;
 using SharedComponents.DataContainers.Common;
 
 namespace DataGenerator.ViewModel.DefinedValues
@@ -122,6 +122,7 @@ namespace DataGenerator.ViewModel.DefinedValues
 
         private IExcelDataReader GetExcelReader(FileStream stream)
         {
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
             return ExcelReaderFactory.CreateOpenXmlReader(stream);
         }
     }

@@ -123,7 +123,7 @@ namespace DataGenerator.ViewModel.DefinedValues
             }
             catch (Exception e)
             {
-                ShowError(e);
+                ShowError(e, SharedComponents.Common.Enums.TelemetryGroup.ImportData);
                 return null;
             }
         }

@@ -74,7 +74,7 @@ namespace DataGenerator.ViewModel.DefinedValues
             }
             catch (System.Exception e)
             {
-                ShowError(e);
+                ShowError(e, SharedComponents.Common.Enums.TelemetryGroup.DefinedValue);
             }
             finally
             {

@@ -1,6 +1,7 @@
 using DataGenerator.Entities.Configuration;
 using DataGenerator.ViewModel.Operations;
 using DataGenerator.ViewModel.StartUp;
+using System;
 
 namespace DataGenerator.ViewModel.Details
 {
@@ -31,6 +32,17 @@ namespace DataGenerator.ViewModel.Details
     #endregion
 
     #region Methods
+
+    /// <summary>
+    /// Creates the view model of a detail tab (its constructor takes this detail, e.g. TableDataPreviewViewModel) with its view,
+    /// to be set as the detail's panel view model
+    /// </summary>
+    public T CreateDetailPanelVM<T>() where T : BaseViewModel
+    {
+      T panelVM = (T)Activator.CreateInstance(typeof(T), this);
+      panelVM.GetView().DataContext = panelVM;
+      return panelVM;
+    }
 
     /// <summary>
     /// Gets the configuration

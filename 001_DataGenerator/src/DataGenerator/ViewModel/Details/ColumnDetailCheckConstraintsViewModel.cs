@@ -1,4 +1,3 @@
-using DataGenerator.ViewModel.Generators.CommonAttributes;
 using DataGenerator.ViewModel.StartUp;
 using SharedComponents.Common.Enums;
 using SharedComponents.WpfEntities;

@@ -1,3 +1,4 @@
+using DataGenerator.Processes;
 using DataLoaders.Entities.Db;
 using SharedComponents.WpfEntities;
 using System.Collections.Generic;
@@ -19,6 +20,11 @@ namespace DataGenerator.ViewModel.Details
         {
             var columns = ParentVM.CgInfo.CustomGenerator?.Outputs;
             this.Columns = MapColumn(columns);
+        }
+
+        protected override PreviewProcess GetPreviewProcess()
+        {
+            return new CustomGeneratorPreviewProcess(InsertVM, this);
         }
 
         private List<ColumnEntity> MapColumn(List<ColumnWpfEntity> columns)

@@ -10,6 +10,7 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using DataGenerator.ViewModel.StartUp;
+using DataGenerator.ViewModel.Generators.Base;
 
 namespace DataGenerator.ViewModel.Details
 {
@@ -25,7 +26,7 @@ namespace DataGenerator.ViewModel.Details
         public UserControl CustomGeneratorView => _CustomGeneratorView ?? (_CustomGeneratorView = InitializeCustomGeneratorView());
         public Random Rand { get; set; }
         public List<CustomGeneratorQuantity> QuantityItems => new() { CustomGeneratorQuantity.Percent, CustomGeneratorQuantity.Rows };
-        public List<GeneratorOrder> OrderItems => new() { GeneratorOrder.Determined, GeneratorOrder.Random };
+        public List<GeneratorOrder> OrderItems => new() { GeneratorOrder.Ordered, GeneratorOrder.Random };
 
         private BaseViewModel _CustomGeneratorDetailPanelVM;
 
@@ -216,7 +217,7 @@ namespace DataGenerator.ViewModel.Details
         public CustomGeneratorDetailViewModel(CustomGeneratorInfoWpfEntity customGenerator)
         {
             CgInfo = customGenerator;
-            SelectedOrder = GeneratorOrder.Determined;
+            SelectedOrder = GeneratorOrder.Ordered;
             SelectedQuantityGenerate = CustomGeneratorQuantity.Percent;
             SelectedQuantityStartFrom = CustomGeneratorQuantity.Percent;
             QuantityGeneratePercentOfRowsValue = 100;
@@ -287,6 +288,7 @@ namespace DataGenerator.ViewModel.Details
         public void InitializeSeeds()
         {
             Rand = CreateNewRandomSeed();
+            ((BaseCustomGeneratorViewModel)CgInfo.CustomGenerator).Rand = Rand;
         }
 
         public void OnTableNumberOfRowsChanged()

@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using System.Windows;
 using DataGenerator.Entities;
-using DataGenerator.EntityWizard.ViewModel;
 using DataGenerator.Helpers;
 using DataGenerator.Resources.Messages;
 using DataGenerator.ViewModel.StartUp;
@@ -10,7 +9,6 @@ using DataLoaders;
 using SharedComponents.Common;
 using SharedComponents.Common.Enums;
 using SharedComponents.Common.Helpers;
-using SharedComponents.Common.Interfaces.Telemetry;
 using SharedComponents.Common.Logging;
 using SharedComponents.Common.Logic;
 using SharedComponents.DataContainers.Common;
@@ -296,11 +294,11 @@ namespace DataGenerator.ViewModel.Flyouts
         {
             if (!CheckLicence(LicenceManager.DgSendTelemetry))
             {
-                Telemetry.Type = Telemetry.TelemetryType.RemoteStorage;
+                Telemetry.Type = Telemetry.TelemetryType.All;
             }
             else if(SendTelemetry)
             {
-                Telemetry.Type = Telemetry.TelemetryType.RemoteStorage;
+                Telemetry.Type = Telemetry.TelemetryType.All;
             }
             else
             {

@@ -1,6 +1,4 @@
-using DataGenerator.Generators;
 using DataGenerator.Helpers;
-using DataGenerator.ValidationErrorLists;
 using DataGenerator.ViewModel.Columns;
 using DataGenerator.ViewModel.Details;
 using DataGenerator.ViewModel.Operations;
@@ -244,7 +242,7 @@ namespace DataGenerator.Processes
 
                     foreach (ForeignKeyWpfEntity fk in table.ForeignKeys)
                     {
-                        if (fk.Relationship == ForeignKeyType.ZeroToZero) { continue; }
+                        if (fk.Relationship == ForeignKeyType.Hierarchy) { continue; }
 
                         if (fk.EndTwoColumn != column) { continue; }
 
@@ -280,7 +278,7 @@ namespace DataGenerator.Processes
         private bool IsPkFkPointingToOneTable(List<ColumnDetailViewModel> pks, TableScriptData data)
         {
             return data.Table.ForeignKeys.Where(fk => fk.EndOneColumn.IsPrimaryKey && fk.EndTwoColumn.IsPrimaryKey).ToList()
-                                         .All(x => x.Relationship == ForeignKeyType.ZeroToOne);
+                                         .All(x => x.Relationship == ForeignKeyType.OneToZero);
         }
 
         private RowEntity GetRowOnlyWithPkColumns(List<ColumnDetailViewModel> pks, TableScriptData data)
@@ -306,7 +304,7 @@ namespace DataGenerator.Processes
             if (TableInsertOrder == null) { return false; } //Not set for column previews
 
             ForeignKeyWpfEntity fk = column.Column.Table.ForeignKeys.FirstOrDefault(x => x.EndTwoColumn == column.Column);
-            if (fk.Relationship == ForeignKeyType.ZeroToZero) { return true; }
+            if (fk.Relationship == ForeignKeyType.Hierarchy) { return true; }
 
             TableWpfEntity otherTable = fk.EndOneTable;
             int otherTableOrder = TableInsertOrder[otherTable];

@@ -7,7 +7,6 @@ using DataGenerator.Helpers;
 using DataGenerator.Resources.Messages;
 using DataGenerator.StrategiesAndDefaults;
 using DataGenerator.ViewModel.StartUp;
-using DataGenerator.ViewModel.Tables;
 using Newtonsoft.Json;
 using SharedComponents.Common.Enums;
 using SharedComponents.Common.Helpers;
@@ -122,13 +121,13 @@ namespace DataGenerator.ViewModel.Operations
         public void AddPooling()
         {
             string conString = ConnectionString ?? string.Empty;
-            if (!conString.ToLower().Contains("Min\u00A0Pool\u00A0Size".ToLower()))
+            if (!conString.ToLower().Contains("Min Pool Size".ToLower()))
             {
-                conString += "Min\u00A0Pool\u00A0Size=200;";
+                conString += "Min Pool Size=200;";
             }
-            if (!conString.ToLower().Contains("Max\u00A0Pool\u00A0Size".ToLower()))
+            if (!conString.ToLower().Contains("Max Pool Size".ToLower()))
             {
-                conString += "Max\u00A0Pool\u00A0Size=1000;";
+                conString += "Max Pool Size=1000;";
             }
             if (!conString.ToLower().Contains("Pooling=true;".ToLower()))
             {
@@ -155,7 +154,7 @@ namespace DataGenerator.ViewModel.Operations
                     MainWindowViewModel.LogExtendedInfo(conData.AdditionalNotSendLogs);
                     Telemetry.Info("Connected", TelemetryGroup.Generating, conData);
 
-                    MainWindowViewModel.Instance.InitializeViewModelsForNewConnection();
+                    MainWindowViewModel.Instance.InitializeViewModelsForNewConnection(null);
 
                     AddNewConnectionAsyncFireAndForget(saveConnection, connection);
                     LicenceActivator.LogClientKey(AppType.DataGenerator, LicenceActivator.LicenceVersion);
@@ -292,7 +291,7 @@ namespace DataGenerator.ViewModel.Operations
 
             if (cachedDb == null)
             {
-                data = DataLoaders.DataLoader.ConnectToDatabase(connection.ConnectionString, saveToCache: false);
+                data = DataLoaders.DataLoader.ConnectToDatabase(connection.ConnectionString, getAllObjects: false);
             }
             else
             {
@@ -354,7 +353,7 @@ namespace DataGenerator.ViewModel.Operations
         private void ShowLoaderFromCacheFooterMessage(DateTime cacheDate)
         {
             string message = string.Format(Messages.InfoDbLoadedFromCache, cacheDate);
-            MainWindowViewModel.Instance.FooterManager.ShowMessage(message, FooterInfoType.Message);
+            MainWindowViewModel.Instance.FooterManager.ShowMessage(message, FooterInfoType.Info, true);
         }
 
         private void ShowConfigurationMessages()
@@ -391,7 +390,7 @@ namespace DataGenerator.ViewModel.Operations
             List<DataLoaders.SchemaComparison.SchemaDifferenceEntity> diffrencies = DataLoaders.SchemaComparison.SchemaComparer.Compare(savedData.DbSchema, newDb);
             if (diffrencies.Count == 0) { return; }
 
-            Progress.SchemaDifferenceViewModel vm = new Progress.SchemaDifferenceViewModel(isAnalyzer: false);
+            Progress.SchemaDifferenceViewModel vm = new Progress.SchemaDifferenceViewModel(confirmation: false);
             vm.Differences = diffrencies;
             ShowModal(vm);
         }
@@ -451,7 +450,7 @@ namespace DataGenerator.ViewModel.Operations
                 return new SaveConfigurationEntity();
             }
 
-            string data = Common.Helper.ScriptHelper.LoadArchiveEntryFromByteArray(connect.Configuration);
+            string data = DataGenerator.Common.Helper.ScriptHelper.LoadArchiveEntryFromByteArray(connect.Configuration);
             if (string.IsNullOrEmpty(data)) { return null; }
 
             return JsonConvert.DeserializeObject<SaveConfigurationEntity>(data, Settings.JsonSettings);

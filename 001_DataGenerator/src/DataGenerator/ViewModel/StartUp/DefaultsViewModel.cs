@@ -54,19 +54,19 @@ namespace DataGenerator.ViewModel.StartUp
         [JsonIgnore]
         public List<GeneratorOrder> OrderItems => new List<GeneratorOrder>
         {
-            GeneratorOrder.Random, GeneratorOrder.Sequential
+            GeneratorOrder.Random, GeneratorOrder.Ordered
         };
 
         [JsonIgnore]
         public List<GeneratorOrder> DictionaryOrderItems => new List<GeneratorOrder>
         {
-            GeneratorOrder.Random, GeneratorOrder.Sequential
+            GeneratorOrder.Random, GeneratorOrder.Ordered
         };
 
         [JsonIgnore]
         public List<GeneratorQuantity> QuantityItems => new List<GeneratorQuantity>
         {
-            GeneratorQuantity.OneRecord, GeneratorQuantity.ParentTable
+            GeneratorQuantity.Number, GeneratorQuantity.Percent
         };
 
         [JsonIgnore]
@@ -91,7 +91,7 @@ namespace DataGenerator.ViewModel.StartUp
         [JsonIgnore]
         public List<WhitespaceUsage> StringWhitespaceUsageItems => new List<WhitespaceUsage>
         {
-            WhitespaceUsage.Never, WhitespaceUsage.Normally, WhitespaceUsage.MoreThanNormal, WhitespaceUsage.Always
+            WhitespaceUsage.None, WhitespaceUsage.First, WhitespaceUsage.AllLongWords, WhitespaceUsage.All
         };
 
         [JsonIgnore]

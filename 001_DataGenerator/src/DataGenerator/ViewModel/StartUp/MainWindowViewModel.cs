@@ -16,7 +16,6 @@ using DataGenerator.ViewModel.DefinedValues;
 using DataGenerator.ViewModel.Flyouts;
 using DataGenerator.ViewModel.Operations;
 using DataLoaders;
-using DataLoaders.DbAnalyzers.Cache;
 using DataLoaders.Sql;
 using Newtonsoft.Json;
 using SharedComponents.Common.Enums;
@@ -270,7 +269,7 @@ namespace DataGenerator.ViewModel.StartUp
 
         public void ReloadLicenceVersion()
         {
-            LicenceActivator.ReloadLicenceVersion(AppType.SqlDataGenerator);
+            LicenceActivator.ReloadLicenceVersion(AppType.DataGenerator);
 
             CheckLicenceVersion();
         }
@@ -323,7 +322,7 @@ namespace DataGenerator.ViewModel.StartUp
                 return;
             }
 
-            FooterManager.ShowMessage(Resources.Messages.Messages.InfoNotSavedConnection, FooterInfoType.Info);
+            FooterManager.ShowMessage(Resources.Messages.Messages.InfoNotSavedConnection, FooterInfoType.Info, true);
         }
 
         /// <summary>
@@ -391,7 +390,7 @@ namespace DataGenerator.ViewModel.StartUp
                     // Cache results, pokud se bude načítat nová data, tak se zachovají v profileru výsledky
                     InsertVM.CachedProfilingResultsWhenReloadingData = InsertVM.ProfilingResultTreeNode;
 
-                    var connectionResult = DataLoader.ConnectToDatabase(StartVM.CurrentConnection.ConnectionString, loadSchema: false);
+                    var connectionResult = DataLoader.ConnectToDatabase(StartVM.CurrentConnection.ConnectionString, getAllObjects: false);
                     LogExtendedInfo(connectionResult.AdditionalNotSendLogs);
 
                     connectionResult.Add("LicenceVersion", LicenceActivator.LicenceVersion, true);
@@ -455,9 +454,9 @@ namespace DataGenerator.ViewModel.StartUp
             }
             catch (Exception ex)
             {
-                Logger.Exception(ex);
+                Logger.Exception(ex, TelemetryGroup.Count);
 
-                FooterManager.ShowMessage(Resources.Messages.Messages.ErrorLoadingCounts, FooterInfoType.Error, checkVisibility: false, additionalInfo: ex.ToString());
+                FooterManager.ShowMessage(Resources.Messages.Messages.ErrorLoadingCounts, FooterInfoType.Error, autoHide: false, details: ex.ToString());
             }
             finally
             {

@@ -55,13 +55,13 @@ namespace DataGenerator.Views.Operations
         {
             try
             {
-                Telemetry.Info("GetNewVersion");
+                Telemetry.Info("GetNewVersion", TelemetryGroup.Other);
 
-                System.Diagnostics.Process.Start(LicenceActivator.GetLinkToDownloadPage());
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(LicenceActivator.GetLinkToDownloadPage()) { UseShellExecute = true });
             }
             catch (Exception ex)
             {
-                Telemetry.Exception(ex);
+                Telemetry.Exception(ex, TelemetryGroup.Other);
             }
         }
 
@@ -124,7 +124,7 @@ namespace DataGenerator.Views.Operations
                 return;
             }
             ViewModel.InitAppArgs();
-            await ViewModel.ConnectAsync();
+            await ViewModel.ConnectAsync(false);
         }
 
         #endregion

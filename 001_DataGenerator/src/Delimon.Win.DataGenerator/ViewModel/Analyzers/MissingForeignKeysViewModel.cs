@@ -5,7 +5,6 @@ using System.Text;
 using System.Threading.Tasks;
 using System.Windows.Threading;
 using DataGenerator.Common;
-using DataGenerator.Common.Generator;
 using DataGenerator.Common.Helper;
 using DataGenerator.Entities;
 using DataGenerator.Helpers;

@@ -16,7 +16,7 @@ namespace DataGenerator.ViewModel.Columns
             : base(column)
         {
             FillPrecisionTypes();
-            this.ShowOffset = column.Type == ColumnDataType.datetimeoffset;
+            this.ShowOffset = column.Type == ColumnDataType.DateTimeOffset;
         }
 
         #region DateTimeOffset
@@ -101,10 +101,10 @@ namespace DataGenerator.ViewModel.Columns
                 case DateTimePrecision.Milliseconds:
                     averageDateTimeSize = 14;
                     break;
-                case DateTimePrecision.Minute:
+                case DateTimePrecision.Minutes:
                     averageDateTimeSize = 11;
                     break;
-                case DateTimePrecision.Day:
+                case DateTimePrecision.Days:
                     averageDateTimeSize = 8;
                     break;
                 default:
@@ -124,19 +124,19 @@ namespace DataGenerator.ViewModel.Columns
         {
             switch (Column.Type)
             {
-                case ColumnDataType.date:
+                case ColumnDataType.Date:
                     return new DateTime(9999, 12, 30);
 
-                case ColumnDataType.smalldatetime:
+                case ColumnDataType.SmallDateTime:
                     return new DateTime(2079, 6, 5);
 
-                case ColumnDataType.datetime:
+                case ColumnDataType.DateTime:
                     return new DateTime(9999, 12, 30);
 
-                case ColumnDataType.datetime2:
+                case ColumnDataType.DateTime2:
                     return new DateTime(9999, 12, 30, 23, 59, 59);
 
-                case ColumnDataType.datetimeoffset:
+                case ColumnDataType.DateTimeOffset:
                     return new DateTime(9999, 12, 30, 23, 59, 59);
 
                 default:
@@ -148,19 +148,19 @@ namespace DataGenerator.ViewModel.Columns
         {
             switch (Column.Type)
             {
-                case ColumnDataType.date:
+                case ColumnDataType.Date:
                     return new DateTime(1, 1, 2);
 
-                case ColumnDataType.smalldatetime:
+                case ColumnDataType.SmallDateTime:
                     return new DateTime(1900, 1, 2);
 
-                case ColumnDataType.datetime:
+                case ColumnDataType.DateTime:
                     return new DateTime(1753, 1, 2);
 
-                case ColumnDataType.datetime2:
+                case ColumnDataType.DateTime2:
                     return new DateTime(1, 1, 2);
 
-                case ColumnDataType.datetimeoffset:
+                case ColumnDataType.DateTimeOffset:
                     return new DateTime(1, 1, 2);
 
                 default:
@@ -172,33 +172,33 @@ namespace DataGenerator.ViewModel.Columns
         {
             switch (Column.Type)
             {
-                case ColumnDataType.date:
+                case ColumnDataType.Date:
                     AllPrecisions = new List<DateTimePrecision>
                     {
-                            DateTimePrecision.Day
+                            DateTimePrecision.Days
                     };
                     break;
 
-                case ColumnDataType.smalldatetime:
+                case ColumnDataType.SmallDateTime:
                     AllPrecisions = new List<DateTimePrecision>
                     {
                             DateTimePrecision.Microseconds,
                             DateTimePrecision.Milliseconds,
-                            DateTimePrecision.Minute,
-                            DateTimePrecision.Day
+                            DateTimePrecision.Minutes,
+                            DateTimePrecision.Days
                     };
                     break;
 
-                case ColumnDataType.datetime:
-                case ColumnDataType.datetime2:
-                case ColumnDataType.datetimeoffset:
+                case ColumnDataType.DateTime:
+                case ColumnDataType.DateTime2:
+                case ColumnDataType.DateTimeOffset:
                     AllPrecisions = new List<DateTimePrecision>
                 {
                     DateTimePrecision.OneHundredNanoseconds,
                     DateTimePrecision.Microseconds,
                     DateTimePrecision.Milliseconds,
-                    DateTimePrecision.Minute,
-                    DateTimePrecision.Day
+                    DateTimePrecision.Minutes,
+                    DateTimePrecision.Days
                 };
                     break;
 

@@ -1,4 +1,3 @@
-using DataGenerator.Common.Extensions;
 using DataGenerator.ViewModel.Generators.Base;
 using SharedComponents.WpfEntities;
 using System.Collections.Generic;
@@ -25,7 +24,7 @@ namespace DataGenerator.ViewModel.Columns
             this.Fk = this.GetFK();
             ManageOneToOneOrZeroRelationship();
             this.FkReferencing = Fk.EndOneTable.FullName; ;
-            this.IsUniqueVisible = (this.Fk.Relationship != ForeignKeyType.OneToMany);
+            this.IsUniqueVisible = (this.Fk.Relationship != ForeignKeyType.Hierarchy);
         }
 
         #endregion
@@ -68,7 +67,7 @@ namespace DataGenerator.ViewModel.Columns
         #region PrivateMethods
 
         private GeneratorTemplate GetDefaultGeneratorTemplate() =>
-            Fk.Relationship == ForeignKeyType.OneToMany ?
+            Fk.Relationship == ForeignKeyType.Hierarchy ?
                 GetDefaultGeneratorTemplate<ForeignKeyRandomHierarchyGeneratorViewModel>() : GetDefaultGeneratorTemplate<ForeignKeyReusePkValuesGeneratorViewModel>();
 
         private List<GeneratorTemplate> GetAllGeneratorTemplates()
@@ -80,7 +79,7 @@ namespace DataGenerator.ViewModel.Columns
                     new ForeignKeyFixedValueGeneratorViewModel(this).TemplateDetails
             };
 
-            if (Fk.Relationship == ForeignKeyType.OneToMany)
+            if (Fk.Relationship == ForeignKeyType.Hierarchy)
             {
                 templates.Add(new ForeignKeyRandomHierarchyGeneratorViewModel(this).TemplateDetails);
             }
@@ -123,7 +122,7 @@ namespace DataGenerator.ViewModel.Columns
 
         private void ManageOneToOneOrZeroRelationship()
         {
-            if (Fk.Relationship == ForeignKeyType.OneToOrZero && Fk.Group == null)
+            if (Fk.Relationship == ForeignKeyType.OneToZero && Fk.Group == null)
             {
                 IsUnique = true;
                 IsEnabledUnique = false; //just a little bit confusing - unique is enabled only if the fk was not assigned to a group

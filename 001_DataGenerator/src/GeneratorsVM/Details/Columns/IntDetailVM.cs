@@ -18,20 +18,25 @@ namespace DataGenerator.ViewModel.Columns
         protected override List<GeneratorTemplate> AllGeneratorTemplatesInternal => GetAllGeneratorTemplates();
         public override GeneratorTemplate DefaultGeneratorTemplate => GetDefaultGeneratorTemplate<IntRandomGeneratorViewModel>();
 
+        /// <summary>
+        /// Number of rows of the column's table
+        /// </summary>
+        public int? NumberOfRows => Column.Table.NumberOfRows;
+
         public long GetMaxValue()
         {
             switch (Column.Type)
             {
-                case ColumnDataType.tinyint:
+                case ColumnDataType.TinyInt:
                     return (long)byte.MaxValue;
 
-                case ColumnDataType.smallint:
+                case ColumnDataType.SmallInt:
                     return (long)Int16.MaxValue;
 
-                case ColumnDataType.integer:
+                case ColumnDataType.Int:
                     return (long)Int32.MaxValue;
 
-                case ColumnDataType.bigint:
+                case ColumnDataType.BigInt:
                     return Int64.MaxValue;
 
                 default:
@@ -43,16 +48,16 @@ namespace DataGenerator.ViewModel.Columns
         {
             switch (Column.Type)
             {
-                case ColumnDataType.tinyint:
+                case ColumnDataType.TinyInt:
                     return byte.MinValue;
 
-                case ColumnDataType.smallint:
+                case ColumnDataType.SmallInt:
                     return (long)Int16.MinValue;
 
-                case ColumnDataType.integer:
+                case ColumnDataType.Int:
                     return (long)Int32.MinValue;
 
-                case ColumnDataType.bigint:
+                case ColumnDataType.BigInt:
                     return Int64.MinValue;
 
                 default:
@@ -71,7 +76,7 @@ namespace DataGenerator.ViewModel.Columns
                     new IntFunctionGeneratorViewModel(this).TemplateDetails
             };
 
-            if (Column.Type == ColumnDataType.integer || Column.Type == ColumnDataType.bigint)
+            if (Column.Type == ColumnDataType.Int || Column.Type == ColumnDataType.BigInt)
             {
                 templates.Add(new IntDimDateKeyGeneratorViewModel(this).TemplateDetails);
             }

@@ -1,6 +1,6 @@
 using DataGenerator.Common.Enums;
-using DataGenerator.Common.Extensions;
 using DataGenerator.Common.Helper;
+using SharedComponents.Common.Helpers;
 using DataGenerator.Entities.CustomGenerators;
 using DataGenerator.Resources.Languages;
 using DataGenerator.ViewModel.Common;
@@ -18,6 +18,8 @@ namespace DataGenerator.ViewModel.CustomGenerators
     public class NumericRangeCustomGeneratorViewModel : BaseCustomGeneratorViewModel<NumericRangeCustomGeneratorEntity>
     {
         #region Properties
+
+        private double? _previousEnd;
 
         public override string GeneratorName => Languages.cgNumericRange;
         public override string Description => Languages.cgNumericRangeDesc;
@@ -91,9 +93,20 @@ namespace DataGenerator.ViewModel.CustomGenerators
         }
 
         public override void FillRowData(RowEntity row) {
-            row[StartColumnVM.SelectedColumn].Value = 5.ToString();
-            row[EndColumnVM.SelectedColumn].Value = 7.5.ToString();
-            FillDifferenceColumn(row, 5, 7.5);
+            double start = Round(StartColumnVM, GetStartValue());
+            double end = Round(EndColumnVM, start + GetRangeLength());
+            _previousEnd = end;
+
+            double? startValue = IsNullValue(StartColumnVM, Data.PercentOfNullsStart) ? null : start;
+            double? endValue = IsNullValue(EndColumnVM, startValue == null && Data.NullIfStartIsNull ? 100 : Data.PercentOfNullsEnd) ? null : end;
+
+            row[StartColumnVM.SelectedColumn].Value = startValue?.ToString();
+            row[EndColumnVM.SelectedColumn].Value = endValue?.ToString();
+            FillDifferenceColumn(row, startValue, endValue);
+        }
+
+        public override void ClearGeneratedData() {
+            _previousEnd = null;
         }
 
         public override void InitializeGenerator(TableWpfEntity table, DataGeneratorWpfEntity dataGeneratorData) {
@@ -120,12 +133,53 @@ namespace DataGenerator.ViewModel.CustomGenerators
         }
 
         private string RoundToValidValue(SelectColumnViewModel columnVM, double diff) {
-            return "";
+            return Round(columnVM, diff).ToString();
+        }
+
+        /// <summary>
+        /// Ranges that may overlap start anywhere between min and max value, the others follow each other from min value
+        /// </summary>
+        private double GetStartValue() {
+            if (!Data.Overlaps)
+                return _previousEnd ?? Data.MinValue;
+
+            return Data.MinValue + Rand.NextDouble() * (Data.MaxValue - Data.MinValue);
+        }
+
+        private double GetRangeLength() {
+            double position = Rand.NextDouble();
+            switch (Data.SelectedDistribution) {
+                case DataDistribution.Normal:
+                    position = (position + Rand.NextDouble() + Rand.NextDouble()) / 3;
+                    break;
+                case DataDistribution.LeftTail:
+                    position = 1 - position * position;
+                    break;
+                case DataDistribution.RightTail:
+                    position = position * position;
+                    break;
+            }
+            return Data.MinLength + position * (Data.MaxLength - Data.MinLength);
+        }
+
+        private bool IsNullValue(SelectColumnViewModel columnVM, int percentOfNulls) {
+            return columnVM.SelectedColumn.IsNullable && Rand.Next(100) < percentOfNulls;
+        }
+
+        /// <summary>
+        /// Rounds to the scale of the column (at most 15 digits; float and real are not rounded)
+        /// </summary>
+        private double Round(SelectColumnViewModel columnVM, double value) {
+            ColumnWpfEntity column = columnVM.SelectedColumn;
+            if (column.Type == ColumnDataType.Float || column.Type == ColumnDataType.Real)
+                return value;
+
+            return Math.Round(value, Math.Min(column.Scale, 15));
         }
 
         private void PrepareColumnSelectors() {
-            StartColumnVM = new SelectColumnViewModel(this, ColumnDataType.Number);
-            EndColumnVM = new SelectColumnViewModel(this, ColumnDataType.Number);
+            StartColumnVM = new SelectColumnViewModel(this, ColumnDataType.Number, true);
+            EndColumnVM = new SelectColumnViewModel(this, ColumnDataType.Number, true);
             DifferenceColumnVM = new SelectColumnViewModel(this, ColumnDataType.Number, false);
 
             StartColumnVM.AddAlreadySelectedColumns(EndColumnVM, DifferenceColumnVM);

@@ -34,7 +34,7 @@ namespace DataGenerator.Operations
                 case ColumnDataType.SmallDateTime:
                 case ColumnDataType.Text:
                 case ColumnDataType.Time:
-                case ColumnDataType.Varchar:
+                case ColumnDataType.VarChar:
                 case ColumnDataType.UniqueIdentifier:
                 case ColumnDataType.Xml:
                     return true;

@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using DataGenerator.Common.Enums;
 using DataGenerator.Entities;
 using DataLoaders.Sql;
+using PluralizeService.Core;
 using SharedComponents.Common.Dal;
 using SharedComponents.Common.Enums;
 using SharedComponents.Common.Extensions;
@@ -22,7 +23,6 @@ namespace SharedComponents.Common.Logic
     {
         private readonly object _pluralizeLock = new object();
         private readonly object _analyzerLock = new object();
-        private readonly System.Data.Entity.Design.PluralizationServices.PluralizationService _pluralService = System.Data.Entity.Design.PluralizationServices.PluralizationService.CreateService(new CultureInfo("en-US"));
         private readonly SharedDal _infoDal;
 
         private Dictionary<string, TableWpfEntity> _excludedTables;
@@ -730,9 +730,9 @@ namespace SharedComponents.Common.Logic
             foreach (var tbl in _db.Tables.Values)
             {
                 var value = tbl.MissingFkCompareName;
-                if (_pluralService.IsPlural(tbl.MissingFkCompareName))
+                if (PluralizationProvider.IsPlural(tbl.MissingFkCompareName))
                 {
-                    value = _pluralService.Singularize(tbl.MissingFkCompareName);
+                    value = PluralizationProvider.Singularize(tbl.MissingFkCompareName);
                 }
                 if (!_singularTableName.ContainsKey(tbl.MissingFkCompareName))
                 {
@@ -1096,14 +1096,14 @@ namespace SharedComponents.Common.Logic
             }
             lock (_pluralizeLock)
             {
-                if (_pluralService.IsPlural(conventionName))
+                if (PluralizationProvider.IsPlural(conventionName))
                 {
                     _pluralNames.Add(conventionName);
                     return conventionName;
                 }
                 else
                 {
-                    var plural = _pluralService.Pluralize(conventionName);
+                    var plural = PluralizationProvider.Pluralize(conventionName);
                     _pluralNames.Add(plural);
                     _singularPluralDict.Add(conventionName, plural);
                     return plural;

@@ -1,3 +1,4 @@
+using DataGenerator.Operations;
 using SharedComponents.Common.Helpers;
 using SharedComponents.Common.Logging;
 using System.Collections.Generic;
@@ -29,6 +30,39 @@ namespace SharedComponents.DataContainers.Common
         public Dictionary<string, TableVariableGroup> Groups { get; set; }
 
         public abstract TelemetryData GetExecutedQueryTelemetryData();
+    }
+
+    /// <summary>
+    /// Deletes all rows of the selected tables: updates of nullable references, then DELETE / TRUNCATE of dependent tables first
+    /// </summary>
+    public class DeleteModel : BaseDeleteModel
+    {
+        public DeleteModel(TableVariable tableVariable) : base(tableVariable)
+        {
+        }
+
+        public List<UpdateOperation> Updates { get; set; } = new List<UpdateOperation>();
+        public List<DeleteOperation> Deletes { get; set; } = new List<DeleteOperation>();
+
+        public string TreeGenerationError { get; set; }
+
+        /// <summary>
+        /// Operations in the order they are executed
+        /// </summary>
+        public List<BaseOperation> GetAllOperations()
+        {
+            List<BaseOperation> operations = new List<BaseOperation>(Updates);
+            operations.AddRange(Deletes);
+            return operations;
+        }
+
+        public override TelemetryData GetExecutedQueryTelemetryData()
+        {
+            var data = new TelemetryData(true);
+            data.Add("Deletes", Deletes.Count, true);
+            data.Add("Updates", Updates.Count, true);
+            return data;
+        }
     }
 
     //https://stackoverflow.com/questions/9032001/how-to-use-conditional-table-output-in-sql-server

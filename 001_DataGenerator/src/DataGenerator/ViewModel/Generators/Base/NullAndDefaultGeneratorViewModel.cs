@@ -8,7 +8,6 @@ using DataGenerator.ViewModel.Details;
 using DataGenerator.Resources.Messages;
 using SharedComponents.WpfEntities;
 using SharedComponents.Common.Helpers;
-using SharedComponents.FluentValidation;
 
 namespace DataGenerator.ViewModel.Generators.Base
 {

@@ -1,6 +1,5 @@
 using DataGenerator.Entities;
 using DataGenerator.Resources.Languages;
-using DataGenerator.Resources.Tooltips;
 using SharedComponents.Common.Enums;
 using System.Collections.Generic;
 

@@ -3,7 +3,6 @@ using DataGenerator.Entities;
 using DataGenerator.Entities.Generators;
 using DataGenerator.Helpers;
 using DataGenerator.Resources.Languages;
-using DataGenerator.Resources.Tooltips;
 using DataGenerator.ViewModel.Columns;
 using DataGenerator.ViewModel.Generators.Base;
 using SharedComponents.Common.Enums;
@@ -45,7 +44,7 @@ namespace DataGenerator.ViewModel.Generators.IdentityGen
             int numberOfRecords = NumberOfRows ?? 0;
 
             int maxValueLength = ((seed + (numberOfRecords * step) - seed) / 2).ToString().Length;
-            return new AverageRecordSizeWpfEntity(CalculateAverageRecordSizeIncludingZipOption(maxValueLength));
+            return new AverageRecordSizeWpfEntity((long)CalculateAverageRecordSizeIncludingZipOption(maxValueLength));
         }
 
         public void CurrentSeedAndStep()

@@ -18,8 +18,8 @@ namespace DataGenerator.ViewModel.Generators.StringGen
         public override GeneratorTemplate TemplateDetails => GetTemplateDetails(Languages.genStringDictionaryDescription);
         public override List<ColumnDataType> AllowedDictionaryDataTypes => new List<ColumnDataType>()
         {
-            ColumnDataType.Nvarchar,
-            ColumnDataType.Varchar,
+            ColumnDataType.NVarChar,
+            ColumnDataType.VarChar,
             ColumnDataType.NChar,
             ColumnDataType.Char
         };

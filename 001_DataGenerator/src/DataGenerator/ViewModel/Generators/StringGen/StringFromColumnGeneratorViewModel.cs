@@ -1,5 +1,4 @@
 using DataGenerator.Entities.Generators;
-using DataGenerator.Exceptions;
 using DataGenerator.Helpers;
 using DataGenerator.Resources.Languages;
 using DataGenerator.ViewModel.Columns;

@@ -1,7 +1,7 @@
 using DataGenerator.Common.Helper;
+using SharedComponents.Common.Helpers;
 using DataGenerator.DataAccess.Models;
 using DataGenerator.Resources.Languages;
-using DataGenerator.Resources.Tooltips;
 using SharedComponents.Common.Enums;
 using SharedComponents.WpfEntities;
 using System.Collections.Generic;

@@ -1,13 +1,12 @@
 using DataGenerator.Entities.Generators;
 using DataGenerator.Resources.Languages;
-using DataGenerator.Resources.Tooltips;
 using SharedComponents.WpfEntities;
 using System;
 using System.Collections.Generic;
 
 namespace DataGenerator.ViewModel.Generators.TimeGen
 {
-    public class TimeFixedValueGeneratorViewModel : Base.FixedValueGeneratorViewModel<Columns.TimeViewModel>
+    public class TimeFixedValueGeneratorViewModel : FixedValueGeneratorViewModel<Columns.TimeViewModel>
     {
         private TimeSpan? _TimeFixedValue;
         public TimeSpan? TimeFixedValue
@@ -52,7 +51,7 @@ namespace DataGenerator.ViewModel.Generators.TimeGen
             {
                 if (!TryAddNullAndDefaultValues(ret, i))
                 {
-                    string value = Common.Helper.Converter.ParseToShortestTimeNotation(TimeFixedValue.Value, ParentVM.SelectedPrecision);
+                    string value = SharedComponents.Common.Helpers.Converter.ParseToShortestTimeNotation(TimeFixedValue.Value, ParentVM.SelectedPrecision);
                     ret.Add(value);
                 }
             }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using SharedComponents.WpfEntities;
 using DataGenerator.Common.Helper;
+using SharedComponents.Common.Helpers;
 using DataGenerator.Entities.Generators;
 using DataGenerator.Helpers;
 using DataGenerator.Resources.Languages;

@@ -2,14 +2,13 @@ using System;
 using System.Collections.Generic;
 using SharedComponents.WpfEntities;
 using DataGenerator.Common.Helper;
+using SharedComponents.Common.Helpers;
 using DataGenerator.Entities;
 using DataGenerator.Entities.Generators;
-using DataGenerator.Exceptions;
 using DataGenerator.Helpers;
 using DataGenerator.Resources.Languages;
 using DataGenerator.ViewModel.Columns;
 using DataGenerator.ViewModel.Generators.Base;
-using DataGenerator.Entities.Base;
 
 namespace DataGenerator.ViewModel.Generators.TimeGen
 {
@@ -49,15 +48,15 @@ namespace DataGenerator.ViewModel.Generators.TimeGen
         {
             switch (ParentVM.SelectedPrecision)
             {
-                case SharedComponents.Common.Enums.DateTimePrecision.Millisecond:
+                case SharedComponents.Common.Enums.DateTimePrecision.Milliseconds:
                     return (Data.MaxValue.Value - Data.MinValue.Value).TotalMilliseconds;
-                case SharedComponents.Common.Enums.DateTimePrecision.Second:
+                case SharedComponents.Common.Enums.DateTimePrecision.Seconds:
                     return (Data.MaxValue.Value - Data.MinValue.Value).TotalSeconds;
-                case SharedComponents.Common.Enums.DateTimePrecision.Minute:
+                case SharedComponents.Common.Enums.DateTimePrecision.Minutes:
                     return (Data.MaxValue.Value - Data.MinValue.Value).TotalMinutes;
-                case SharedComponents.Common.Enums.DateTimePrecision.Hour:
+                case SharedComponents.Common.Enums.DateTimePrecision.Hours:
                     return (Data.MaxValue.Value - Data.MinValue.Value).TotalHours;
-                case SharedComponents.Common.Enums.DateTimePrecision.Day:
+                case SharedComponents.Common.Enums.DateTimePrecision.Days:
                     return (Data.MaxValue.Value - Data.MinValue.Value).TotalDays;
             }
             return 0;

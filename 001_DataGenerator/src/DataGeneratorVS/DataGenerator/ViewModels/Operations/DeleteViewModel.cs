@@ -1,5 +1,6 @@
 using SharedComponents.Common.Enums;
 using SharedComponents.Common.Logic;
+using SharedComponents.Common.Helpers;
 using DataGenerator.Common.Helper;
 using DataGenerator.Helpers;
 using DataGenerator.ViewModel.StartUp;

@@ -527,15 +527,15 @@ namespace DataGenerator.ViewModel.Operations
 
         private int GetUpdateBinariesBatchCount(int index, string[] pkKeysWithValues)
         {
+            // the remainder because the object count might not be a nice multiple of BatchSize (never 0: the last lines must run)
+            if (index == pkKeysWithValues.Length - 1)
+            {
+                return Math.Max(index % Settings.UpdateBinariesBatchSize, 1);
+            }
+
             if (index == 0)
             {
                 return 0;
-            }
-
-            // the remainder because the object count might not be a nice multiple of BatchSize
-            if (index == pkKeysWithValues.Length - 1)
-            {
-                return index % Settings.UpdateBinariesBatchSize;
             }
 
             // 1 call batch size reached
@@ -739,6 +739,12 @@ namespace DataGenerator.ViewModel.Operations
 
         private void ExecuteUpdateBatchScript(ExecutionDal db, TableWpfEntity table)
         {
+            if (_globalInfo.ZipScript)
+            {
+                ExecuteUpdateBatchScriptFromZipFile(db, table);
+                return;
+            }
+
             string txtPath = ScriptHelper.GetUpdateScriptPathWithFileName(table);
             ExecuteBatchScriptFromPath(table, db, txtPath, OperationType.Update);
         }
@@ -814,7 +820,7 @@ namespace DataGenerator.ViewModel.Operations
                 }
             }
 
-            if (sb == null)
+            if (sb.Length == 0)
             {
                 return;
             }

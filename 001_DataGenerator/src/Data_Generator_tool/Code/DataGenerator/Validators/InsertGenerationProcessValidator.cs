@@ -1,5 +1,4 @@
 using DataGenerator.DataAccess.Models;
-using DataGenerator.Generators.Base;
 using DataGenerator.Helpers;
 using DataGenerator.Resources.Messages;
 using DataGenerator.ViewModel.Columns;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
+using SharedComponents.Common.Helpers;
 using SharedComponents.DataContainers.Common;
 using SharedComponents.Interfaces;
 using SharedComponents.WpfEntities;
@@ -64,6 +65,11 @@ namespace DataGenerator.ViewModel.Generators.Base
         }
 
         public bool IsPreviewing { get; set; }
+
+        /// <summary>
+        /// Random of the generated values, seeded by the generator's detail (CustomGeneratorDetailViewModel.InitializeSeeds)
+        /// </summary>
+        public Random Rand { get; set; } = CommonHelper.SharedRandom;
 
         protected BaseCustomGeneratorViewModel() { }
 

@@ -285,7 +285,7 @@ namespace DataGenerator.ViewModel.Generators.BinaryGen
                 if (columnName == "NumberOfFilesForReuse")
                 {
                     return Check(columnName, ParentVM.ReuseAndGenerateOnUpdate).
-                           Int(minValue: 1);
+                           Int(1);
                 }
                 else
                 {

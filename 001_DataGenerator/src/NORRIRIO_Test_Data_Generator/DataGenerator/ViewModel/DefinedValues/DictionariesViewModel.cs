@@ -1,6 +1,5 @@
 using DataGenerator.Common.Helper;
 using DataGenerator.DataAccess;
-using DataGenerator.DataAccess.DataLogic;
 using DataGenerator.DataAccess.DefinedValues;
 using DataGenerator.DataAccess.Helpers;
 using DataGenerator.DataAccess.Models;

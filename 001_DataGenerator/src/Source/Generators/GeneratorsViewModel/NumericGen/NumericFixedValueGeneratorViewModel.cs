@@ -12,7 +12,7 @@ namespace DataGenerator.ViewModel.Generators.NumericGen
 
         public override string this[string columnName] => columnName switch
         {
-            nameof(FixedValue) => Check(columnName).Numeric(Column.Precision, Column.Scale, ParentVM.GetMinValue(), ParentVM.GetMaxValue()),
+            nameof(Data.FixedValue) => Check(columnName).Numeric(Column.Precision, Column.Scale, ParentVM.GetMinValue(), ParentVM.GetMaxValue()),
 
             _ => base[columnName]
         };

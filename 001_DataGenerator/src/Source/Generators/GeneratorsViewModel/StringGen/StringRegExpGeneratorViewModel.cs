@@ -209,7 +209,7 @@ namespace DataGenerator.ViewModel.Generators.StringGen
 
         public override string this[string columnName] => columnName switch
         {
-            nameof(RegExpPattern) => Check(columnName).Length(min: 1),
+            nameof(RegExpPattern) => Check(columnName).Length(1),
 
             _ => base[columnName]
         };

@@ -3,10 +3,13 @@ using DataGenerator.Entities.Generators;
 using DataGenerator.Resources.Languages;
 using DataGenerator.Resources.Messages;
 using DataGenerator.ViewModel.Details;
-using Microsoft.CSharp;
+using Microsoft.CodeAnalysis;
+using Microsoft.CodeAnalysis.CSharp;
+using Microsoft.CodeAnalysis.Emit;
 using System;
-using System.CodeDom.Compiler;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Text;
 
@@ -143,26 +146,28 @@ namespace DataGenerator.ViewModel.Generators.Base
 
         private MethodInfo CompileAndGetMethod(string codeToCompile)
         {
-            var csharpCompiler = new CSharpCodeProvider();
-            CompilerParameters parameters = new CompilerParameters()
+            CSharpCompilation compilation = CSharpCompilation.Create(
+                Path.GetRandomFileName(),
+                new[] { CSharpSyntaxTree.ParseText(codeToCompile) },
+                new[] { MetadataReference.CreateFromFile(typeof(object).Assembly.Location) },
+                new CSharpCompilationOptions(OutputKind.DynamicallyLinkedLibrary));
+            using (MemoryStream assemblyStream = new MemoryStream())
             {
-                GenerateInMemory = true,
-                GenerateExecutable = false
-            };
-            CompilerResults codeCompilerResult = csharpCompiler.CompileAssemblyFromSource(parameters, codeToCompile);
-            ValidateCompiledCodeErrors(codeCompilerResult);
-            string fullClassName = DYNAMIC_NAMESPACE + "." + DYNAMIC_CLASS;
-            return codeCompilerResult.CompiledAssembly.GetType(fullClassName).GetMethod(DYNAMIC_METHOD);
+                EmitResult codeCompilerResult = compilation.Emit(assemblyStream);
+                ValidateCompiledCodeErrors(codeCompilerResult);
+                string fullClassName = DYNAMIC_NAMESPACE + "." + DYNAMIC_CLASS;
+                return Assembly.Load(assemblyStream.ToArray()).GetType(fullClassName).GetMethod(DYNAMIC_METHOD);
+            }
         }
 
-        private void ValidateCompiledCodeErrors(CompilerResults results)
+        private void ValidateCompiledCodeErrors(EmitResult results)
         {
-            if (results.Errors.HasErrors)
+            if (!results.Success)
             {
                 StringBuilder sb = new StringBuilder();
-                foreach (CompilerError error in results.Errors)
+                foreach (Diagnostic error in results.Diagnostics.Where(d => d.Severity == DiagnosticSeverity.Error))
                 {
-                    sb.AppendLine(String.Format("Error ({0}): {1}", error.ErrorNumber, error.ErrorText));
+                    sb.AppendLine(String.Format("Error ({0}): {1}", error.Id, error.GetMessage()));
                 }
                 throw new InvalidOperationException(sb.ToString());
             }

@@ -140,8 +140,8 @@ namespace DataGenerator.Helpers {
 
             // custom generators
             foreach (CustomGeneratorInfoWpfEntity generator in table.CustomGeneratorsList.CustomGenerators) {
-               var generatorConfig = GetDetailConfiguration<CustomGeneratorConfigurationEntity>(generator);
-               tableConfig.CustomGenerators.Add(generatorConfig);
+               var customGeneratorConfig = GetDetailConfiguration<CustomGeneratorConfigurationEntity>(generator);
+               tableConfig.CustomGenerators.Add(customGeneratorConfig);
             }
 
             generatorConfig.Tables.Add(tableConfig);

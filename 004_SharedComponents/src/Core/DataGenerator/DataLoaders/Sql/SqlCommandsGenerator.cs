@@ -1,4 +1,3 @@
-using SharedComponents.Common.Entities;
 using SharedComponents.Common.Helpers;
 using SharedComponents.WpfEntities;
 using System;
@@ -44,7 +43,7 @@ namespace DataLoaders.Sql
             StringBuilder sb = new StringBuilder();
             foreach (var item in indexes)
             {
-                sb.AppendLine("ALTER\u00A0INDEX [" + item.Index + "] ON " + item.TableFullName + "\u00A0DISABLE");
+                sb.AppendLine("ALTER INDEX [" + item.Index + "] ON " + item.TableFullName + " DISABLE");
             }
             return sb.ToString();
         }
@@ -155,7 +154,7 @@ namespace DataLoaders.Sql
             StringBuilder sb = new StringBuilder();
             foreach (var item in indexesToRebuild)
             {
-                sb.AppendLine("ALTER\u00A0INDEX [" + item.Index + "] ON " + item.TableFullName + "\u00A0REBUILD");
+                sb.AppendLine("ALTER INDEX [" + item.Index + "] ON " + item.TableFullName + " REBUILD");
             }
             return sb.ToString();
         }

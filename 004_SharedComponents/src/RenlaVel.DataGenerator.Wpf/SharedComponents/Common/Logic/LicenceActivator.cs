@@ -181,28 +181,28 @@ namespace SharedComponents.Common.Logic
 		{
             string suffix;
 			string client;
-			string isVM = PcInfo.IsVirtualMachine ? "1" : "0";
-            if (PcInfo.IsVirtualMachine)
+			string isVM = HardwareAndAppInfo.PcInfo.IsVirtualMachine ? "1" : "0";
+            if (HardwareAndAppInfo.PcInfo.IsVirtualMachine)
 			{
 				//We will use windows account info and machine name for new VM so it means we're generating client key from VM + Windows
 				suffix = new Random().Next(40, 50).ToString();
-				client = PcInfo.MachineName + PcInfo.LoggedUser + PcInfo.Windows + PcInfo.WindowsHash;
+				client = HardwareAndAppInfo.PcInfo.MachineName + HardwareAndAppInfo.PcInfo.LoggedUser + HardwareAndAppInfo.PcInfo.Windows + HardwareAndAppInfo.PcInfo.WindowsHash;
 				client = CryptoHelper.EncryptAsString(client);
             }
-            else if (!string.IsNullOrEmpty(PcInfo.BoardSerialNumber))
+            else if (!string.IsNullOrEmpty(HardwareAndAppInfo.PcInfo.BoardSerialNumber))
 			{
 				suffix = new Random().Next(10, 20).ToString();
-				client = CryptoHelper.EncryptAsString(PcInfo.BoardSerialNumber);
+				client = CryptoHelper.EncryptAsString(HardwareAndAppInfo.PcInfo.BoardSerialNumber);
             }
-			else if (!string.IsNullOrEmpty(PcInfo.WindowsHash))
+			else if (!string.IsNullOrEmpty(HardwareAndAppInfo.PcInfo.WindowsHash))
 			{
 				suffix = new Random().Next(20, 30).ToString();
-				client = PcInfo.WindowsHash;
+				client = HardwareAndAppInfo.PcInfo.WindowsHash;
             }
-			else if (!string.IsNullOrEmpty(PcInfo.MachineName) && !string.IsNullOrEmpty(PcInfo.CpuMaxClock))
+			else if (!string.IsNullOrEmpty(HardwareAndAppInfo.PcInfo.MachineName) && !string.IsNullOrEmpty(HardwareAndAppInfo.PcInfo.CpuMaxClock))
 			{
 				suffix = new Random().Next(30, 40).ToString();
-				client = PcInfo.MachineName + PcInfo.CpuMaxClock;
+				client = HardwareAndAppInfo.PcInfo.MachineName + HardwareAndAppInfo.PcInfo.CpuMaxClock;
 				client = CryptoHelper.EncryptAsString(client);
 			}
 			else
@@ -403,8 +403,8 @@ namespace SharedComponents.Common.Logic
 				ActivationDate = DateTime.Now,
 				ClientKey = CalculateClientKey(),
 				PcInfo = HardwareAndAppInfo.PcInfoJson,
-				MachineName = PcInfo.MachineName,
-				LoggedUser = PcInfo.LoggedUser,
+				MachineName = HardwareAndAppInfo.PcInfo.MachineName,
+				LoggedUser = HardwareAndAppInfo.PcInfo.LoggedUser,
 				AppType = appType,
 				AppVersion = HardwareAndAppInfo.AppVersion
 			};
@@ -434,7 +434,7 @@ namespace SharedComponents.Common.Logic
 		{
 			try
 			{
-				Process.Start(url);
+				Process.Start(new ProcessStartInfo(url) { UseShellExecute = true });
 			}
 			catch (Exception exc)
 			{

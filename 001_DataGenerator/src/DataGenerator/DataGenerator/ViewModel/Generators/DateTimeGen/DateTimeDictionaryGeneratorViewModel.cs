@@ -1,4 +1,5 @@
 using DataGenerator.Common.Helper;
+using SharedComponents.Common.Helpers;
 using DataGenerator.DataAccess.Models;
 using DataGenerator.Resources.Languages;
 using DataGenerator.ViewModel.Columns;

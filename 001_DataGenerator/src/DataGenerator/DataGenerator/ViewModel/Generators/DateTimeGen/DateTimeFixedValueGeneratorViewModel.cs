@@ -1,6 +1,6 @@
 using DataGenerator.Common;
 using DataGenerator.Common.Helper;
-using DataGenerator.Common.Validators;
+using SharedComponents.Common.Helpers;
 using DataGenerator.Entities.Generators;
 using DataGenerator.ViewModel.Columns;
 using SharedComponents.WpfEntities;

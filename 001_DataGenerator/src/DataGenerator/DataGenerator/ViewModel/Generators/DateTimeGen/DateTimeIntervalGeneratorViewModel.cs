@@ -1,12 +1,11 @@
 using DataGenerator.Common.Helper;
-using DataGenerator.Common.Validators;
+using SharedComponents.Common.Helpers;
 using DataGenerator.Entities.Generators;
 using DataGenerator.Resources.Languages;
 using DataGenerator.Resources.Messages;
 using DataGenerator.ViewModel.Columns;
 using Newtonsoft.Json;
 using SharedComponents.Common.Enums;
-using SharedComponents.Common.JsonBinders;
 using SharedComponents.WpfEntities;
 using System;
 using System.Collections.Generic;
@@ -119,7 +118,7 @@ namespace DataGenerator.ViewModel.Generators.DateTimeGen
             {
                 return;
             }
-            if (ParentVM.SelectedPrecision == DateTimePrecision.Millisecond)
+            if (ParentVM.SelectedPrecision == DateTimePrecision.Milliseconds)
             {
                 return;
             }

@@ -1,4 +1,5 @@
 using DataGenerator.Common.Helper;
+using SharedComponents.Common.Helpers;
 using DataGenerator.Entities.Generators;
 using DataGenerator.Resources.Languages;
 using DataGenerator.ViewModel.Columns;

@@ -24,10 +24,10 @@ namespace DataGenerator.ViewModel.Generators.BinaryGen
 
 		public override List<ColumnDataType> AllowedDictionaryDataTypes => new List<ColumnDataType>
 		{
-			ColumnDataType.Bool,
+			ColumnDataType.Bit,
 			ColumnDataType.ByteArrayDataAsString,
 			ColumnDataType.ByteArrayDataAsPath,
-			ColumnDataType.FilePath
+			ColumnDataType.FileContent
 		};
 
 		public BinaryDictionaryGeneratorViewModel(BinaryViewModel columnDetailContentVM) : base(columnDetailContentVM)
@@ -61,7 +61,7 @@ namespace DataGenerator.ViewModel.Generators.BinaryGen
 		protected override List<string> GenerateValuesForOrderImportant(int numberOfRows)
 		{
 			var values = TakeValuesFromDictionaryForOrderImportant(numberOfRows);
-			if (SelectedDictionary.DataType == ColumnDataType.FilePath)
+			if (SelectedDictionary.DataType == ColumnDataType.FileContent)
 			{
 				return GetListOfFileValuesForPaths(values);
 			}
@@ -94,7 +94,7 @@ namespace DataGenerator.ViewModel.Generators.BinaryGen
 		protected override List<string> GenerateValuesForRandom(int numberOfRows)
 		{
 			var values = base.GenerateValuesForRandom(numberOfRows);
-			if (SelectedDictionary.DataType == ColumnDataType.FilePath)
+			if (SelectedDictionary.DataType == ColumnDataType.FileContent)
 			{
 				return GetListOfFileValuesForPaths(values);
 			}
@@ -112,7 +112,7 @@ namespace DataGenerator.ViewModel.Generators.BinaryGen
 				return 0;
 			}
 			long averageSizeWithoutZip = 0;
-			if (SelectedDictionary.DataType == ColumnDataType.FilePath)
+			if (SelectedDictionary.DataType == ColumnDataType.FileContent)
 			{
 				foreach (var dictionaryValue in SelectedDictionary.Values)
 				{
@@ -143,7 +143,7 @@ namespace DataGenerator.ViewModel.Generators.BinaryGen
 
 		private void ValidateDictionaryPath(List<string> errors)
 		{
-			if (SelectedDictionary.DataType != ColumnDataType.FilePath)
+			if (SelectedDictionary.DataType != ColumnDataType.FileContent)
 			{
 				return;
 			}

@@ -16,7 +16,7 @@ namespace DataGenerator.ViewModel.Generators.BoolGen
 	{
 		public override GeneratorTemplate TemplateDetails => GetTemplateDetails(Languages.genDictionaryDescription);
 
-		public override List<ColumnDataType> AllowedDictionaryDataTypes => new List<ColumnDataType> { ColumnDataType.Bool };
+		public override List<ColumnDataType> AllowedDictionaryDataTypes => new List<ColumnDataType> { ColumnDataType.Bit };
 
 		public BoolDictionaryGeneratorViewModel(BoolViewModel columnDetailContentVM) : base(columnDetailContentVM)
 		{

@@ -7,7 +7,7 @@ namespace DataGenerator.ViewModel.Generators.BoolGen
 {
 	public class BoolFromColumnGeneratorViewModel : FromColumnGeneratorViewModel<BoolViewModel>
 	{
-		public override List<ColumnDataType> ValidMatchingTypes => new List<ColumnDataType> { ColumnDataType.Bool };
+		public override List<ColumnDataType> ValidMatchingTypes => new List<ColumnDataType> { ColumnDataType.Bit };
 
 		public BoolFromColumnGeneratorViewModel(BoolViewModel columnDetailContentVM) : base(columnDetailContentVM)
 		{

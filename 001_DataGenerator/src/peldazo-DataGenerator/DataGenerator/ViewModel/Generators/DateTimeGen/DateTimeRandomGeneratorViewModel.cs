@@ -19,7 +19,7 @@ namespace DataGenerator.ViewModel.Generators.DateTimeGen
 
 		private Views.Generators.DateTimeGen.DateTimeRandomGeneratorView _view;
 		private readonly TimeSpan _oneDay = TimeSpan.FromDays(1);
-		private List<Common.Helper.OffsetHelper> _existingOffsets;
+		private List<DataGenerator.Common.Helper.OffsetHelper> _existingOffsets;
 
 		#endregion
 
@@ -147,7 +147,7 @@ namespace DataGenerator.ViewModel.Generators.DateTimeGen
 			Data.TimeRestrictions = DefaultValues.DateTimeTimeRestrictions;
 			Data.MinValue = GetDefaultMinValue();
 			Data.MaxValue = GetDefaultMaxValue();
-			_existingOffsets = Common.Helper.Converter.GetExistingOffsets();
+			_existingOffsets = SharedComponents.Common.Helpers.Converter.GetExistingOffsets();
 		}
 
 		/// <summary>
@@ -178,10 +178,10 @@ namespace DataGenerator.ViewModel.Generators.DateTimeGen
 
 		#region Offsets
 
-		private List<Common.Helper.OffsetHelper> GetAllowedOffsets(TimeSpan min, TimeSpan max)
+		private List<DataGenerator.Common.Helper.OffsetHelper> GetAllowedOffsets(TimeSpan min, TimeSpan max)
 		{
-			Common.Helper.OffsetHelper utc = null;
-			var offsets = new List<Common.Helper.OffsetHelper>();
+			DataGenerator.Common.Helper.OffsetHelper utc = null;
+			var offsets = new List<DataGenerator.Common.Helper.OffsetHelper>();
 			foreach (var o in _existingOffsets)
 			{
 				if (o.Offset == TimeSpan.Zero)
@@ -289,17 +289,17 @@ namespace DataGenerator.ViewModel.Generators.DateTimeGen
 		#region Generate new values
 
 		private string GenerateNewDateWithOffset(DateTimeOffset min, DateTimeOffset max, TimeSpan minOffset, TimeSpan maxOffset,
-			List<Common.Helper.OffsetHelper> offsets, bool onlyExistingOffsets)
+			List<DataGenerator.Common.Helper.OffsetHelper> offsets, bool onlyExistingOffsets)
 		{
 			var newDate = GetNewValueWithTimeRestrictions(min, max);
 			var newOffset = GetRandomOffset(minOffset, maxOffset, offsets, onlyExistingOffsets);
 			newDate = new DateTimeOffset(newDate.DateTime, newOffset);
-			return Common.Helper.Converter.ParseUniversalDateTime(newDate, ParentVM.SelectedPrecision);
+			return SharedComponents.Common.Helpers.Converter.ParseUniversalDateTime(newDate, ParentVM.SelectedPrecision);
 		}
 
 		private string GenerateNewDate(DateTimeOffset min, DateTimeOffset max)
 		{
-			return Common.Helper.Converter.ParseUniversalDateTime(GetNewValueWithTimeRestrictions(min, max), ParentVM.SelectedPrecision);
+			return SharedComponents.Common.Helpers.Converter.ParseUniversalDateTime(GetNewValueWithTimeRestrictions(min, max), ParentVM.SelectedPrecision);
 		}
 
 		/// <summary>
@@ -374,7 +374,7 @@ namespace DataGenerator.ViewModel.Generators.DateTimeGen
 			return Data.TimeRestrictions && (max.TimeOfDay != min.TimeOfDay);
 		}
 
-		private TimeSpan GetRandomOffset(TimeSpan minOffset, TimeSpan maxOffset, List<Common.Helper.OffsetHelper> offsets, bool onlyExistingOffsets)
+		private TimeSpan GetRandomOffset(TimeSpan minOffset, TimeSpan maxOffset, List<DataGenerator.Common.Helper.OffsetHelper> offsets, bool onlyExistingOffsets)
 		{
 			if (onlyExistingOffsets)
 			{
@@ -408,7 +408,7 @@ namespace DataGenerator.ViewModel.Generators.DateTimeGen
 				{
 					return Check(columnName, true)
 						.DateTime(ParentVM.GetMinValue(), ParentVM.GetMaxValue())
-						.BiggerDate(Data.MinValue, columnName: "MinValue");
+						.BiggerDate(Data.MinValue, "MinValue");
 				}
 				return base[columnName];
 			}

@@ -1,4 +1,3 @@
-using SharedComponents.Common.Attributes;
 using System.ComponentModel.DataAnnotations;
 using System.Windows.Controls;
 using SharedComponents.WpfEntities.Base;

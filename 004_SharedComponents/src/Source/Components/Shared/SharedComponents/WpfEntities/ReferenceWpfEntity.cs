@@ -1,4 +1,3 @@
-using SharedComponents.Common.Attributes;
 using SharedComponents.Common.Enums;
 using SharedComponents.WpfEntities.Base;
 using System;

@@ -1,4 +1,3 @@
-using SharedComponents.Common.Attributes;
 using SharedComponents.WpfEntities.Base;
 using System.Collections.ObjectModel;
 

@@ -1,0 +1,13 @@
+namespace SharedComponents.Common.Enums
+{
+    /// <summary>
+    /// Kind of message shown in the footer
+    /// </summary>
+    public enum FooterInfoType
+    {
+        Info,
+        WARNING,
+        Error,
+        JustWait
+    }
+}

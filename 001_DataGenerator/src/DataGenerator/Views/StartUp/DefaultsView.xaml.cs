@@ -1,0 +1,10 @@
+namespace DataGenerator.Views.StartUp
+{
+    public partial class DefaultsView
+    {
+        public DefaultsView()
+        {
+            InitializeComponent();
+        }
+    }
+}
