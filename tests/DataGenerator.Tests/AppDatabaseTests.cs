@@ -3,6 +3,7 @@ using DataGenerator.DataAccess.Common;
 using DataGenerator.DataAccess.DefinedValues;
 using DataGenerator.DataAccess.Helpers;
 using DataGenerator.DataAccess.Models;
+using DataGenerator.Helpers;
 using DataGenerator.StrategiesAndDefaults;
 using Fare;
 using Microsoft.Data.Sqlite;
@@ -77,12 +78,15 @@ namespace DataGenerator.Tests
                 DataType = ColumnDataType.VarChar,
                 Values = new List<DictionaryValue> { new DictionaryValue { Value = "Red" }, new DictionaryValue { Value = "Green" } }
             };
+            DictionaryHelper.FillDictionaryWithMinAndMax(dictionary);
             dal.Create(dictionary);
 
             var found = dal.GetAll(new DictionaryFilters { Name = "colo", Group = "pai", Types = new List<ColumnDataType> { ColumnDataType.VarChar } });
             Assert.Equal(2, Assert.Single(found).Count);
             Assert.Empty(dal.GetAll(new DictionaryFilters { Types = new List<ColumnDataType> { ColumnDataType.Int } }));
-            Assert.Equal(new[] { "Red", "Green" }, dal.GetInfoById(dictionary.Id).Values.Select(x => x.Value));
+            var info = dal.GetInfoById(dictionary.Id);
+            Assert.Equal(new[] { "Red", "Green" }, info.Values.Select(x => x.Value));
+            Assert.Equal(("3", "5"), (info.Min, info.Max));
             Assert.True(dal.ExistsGroup("Paint"));
 
             dictionary.Values = null;

@@ -1,4 +1,10 @@
+using System.Reflection;
 using DataGenerator.Entities;
+using DataGenerator.Validators;
+using DataLoaders;
+using DataLoaders.Entities.Db;
+using DataLoaders.Mappers;
+using SharedComponents.Common.Enums;
 using SharedComponents.WpfEntities;
 using Xunit;
 
@@ -35,6 +41,42 @@ namespace DataGenerator.Tests
             Assert.Equal(string.Empty, table["NumberOfRows"]);
             Assert.False(table.Validations["NumberOfRows"].HasErrors);
             Assert.False(table.HasErrors);
+        }
+
+        [Fact]
+        public void ForeignKeyType_SetByDataLoader_DrivesTheOneToZeroRowCheck()
+        {
+            var db = TestSchema.Build(withForeignKey: true);
+            var customers = db.Tables["[dbo].[Customers]"];
+            var details = new TableEntity { Schema = "dbo", Name = "Details" };
+            var id = new ColumnEntity { Name = "Id", Type = ColumnDataType.Int, IsPrimaryKey = true, IsForeignKey = true, Table = details };
+            details.Columns.Add("Id", id);
+            details.ForeignKeys.Add(new ForeignKeyEntity { Name = "FK_Details", EndOneTable = customers, EndOneColumn = customers.Columns["Id"], EndTwoTable = details, EndTwoColumn = id });
+            db.Tables.Add(details.FullName, details);
+            typeof(DataLoader).GetMethod("ManageFkData", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { db });
+
+            var tables = new DatabaseMapper().Map(db).Tables.Values.ToList();
+            tables.ForEach(t => t.NumberOfRows = t.Name == "Customers" ? 5 : 10);
+            var validator = new OneToZeroValidator(tables);
+
+            Assert.False(validator.Validate());
+            Assert.Equal("Table Details has more rows than table Customers for a one-to-zero-or-one relation.", Assert.Single(validator.MessageManager.Messages).Message);
+        }
+
+        private class OneToZeroValidator : InsertGenerationProcessValidator
+        {
+            private readonly List<TableWpfEntity> _tables;
+
+            public OneToZeroValidator(List<TableWpfEntity> tables) : base(null)
+            {
+                _tables = tables;
+            }
+
+            public override bool Validate()
+            {
+                CheckForOneToZeroEnoughValues(_tables);
+                return !MessageManager.HasErrors;
+            }
         }
     }
 }

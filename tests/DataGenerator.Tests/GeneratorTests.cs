@@ -77,15 +77,15 @@ namespace DataGenerator.Tests
             Assert.Equal(("3", "10", "2", "12"), (numbers.Min, numbers.Max, strings.Min, strings.Max));
         }
 
-        [Fact(Skip = "WIP")]
+        [Fact]
         public void Dictionary_ChangingOrDeletingAnExtreme_RecomputesFromRemainingValues()
         {
             var updated = Dict(ColumnDataType.Decimal, "1", "9", "4", "5", "9");
-            var deleted = Dict(ColumnDataType.Decimal, "1", "9", "1", "5");
+            var deleted = Dict(ColumnDataType.Decimal, "1", "9", "1", "3", "5");
 
             Assert.True(DictionaryHelper.ChangeMinMaxOnUpdate("1", "4", updated));
             Assert.True(DictionaryHelper.ChangeMinMaxOnDelete("9", deleted));
-            Assert.False(DictionaryHelper.ChangeMinMaxOnDelete("5", deleted));
+            Assert.False(DictionaryHelper.ChangeMinMaxOnDelete("3", deleted));
             Assert.Equal(("4", "9", "1", "5"), (updated.Min, updated.Max, deleted.Min, deleted.Max));
         }
 

@@ -1,6 +1,5 @@
 using DataGenerator.Entities;
 using DataGenerator.Operations;
-using DataGenerator.Validators;
 using SharedComponents.Common.Enums;
 using SharedComponents.DataContainers.Common;
 using SharedComponents.WpfEntities;
@@ -47,19 +46,6 @@ namespace DataGenerator.Tests
             operation.Wheres.Add(new WhereEntity(WhereConstraint.Equals, new ValueEntity(id, "3")));
 
             Assert.Equal("UPDATE " + table.FullName + " SET [CustomerId] = 7 WHERE [Id] = 3;", operation.GenerateScript().TrimEnd());
-        }
-
-        [Fact(Skip = "WIP")]
-        public void PreviewValidators_StopPreviewWithoutColumnsOrRowCount()
-        {
-            var table = new TableWpfEntity { Schema = "dbo", Name = "Order" };
-            var tableValidator = new TablePreviewProcessValidator(null, new PreviewDataEntity());
-            var columnValidator = new ColumnPreviewProcessValidator(null, new PreviewDataEntity(), Column(table, "Id"));
-
-            Assert.False(tableValidator.Validate());
-            Assert.Equal("No column is selected for the preview.", tableValidator.MessageManager.Messages.Single().Message);
-            Assert.False(columnValidator.Validate());
-            Assert.Equal("NumberOfRows is required.", columnValidator.MessageManager.Messages.Single().Message);
         }
 
         private static ColumnWpfEntity Column(TableWpfEntity table, string name)

@@ -108,7 +108,7 @@ namespace DataGenerator.Tests
             Assert.Equal("[dbo].[Person]", loaded.DbSchema.Tables.Single().FullName);
         }
 
-        [Fact(Skip = "WIP")]
+        [Fact]
         public void ReusedZippedFile_IsUnzippedAndUpdatedAsBinaryLiteral()
         {
             string folder = Directory.CreateTempSubdirectory().FullName;

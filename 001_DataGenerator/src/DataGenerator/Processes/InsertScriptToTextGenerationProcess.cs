@@ -238,12 +238,21 @@ namespace DataGenerator.Processes
 
             //identity values are accepted only with a column list
             insert.HasDefaultValue = insert.Columns.Count != insertableColumns || insert.Columns.Any(x => x.Column.IsIdentity);
-            insert.AppendScript(data.InsertStringBuilder);
+            AppendScriptLine(data.InsertStringBuilder, insert);
 
             if (update.Wheres.Count > 0)
             {
-                update.AppendScript(data.UpdateStringBuilder);
+                AppendScriptLine(data.UpdateStringBuilder, update);
             }
+        }
+
+        /// <summary>
+        /// The execution reads the scripts line by line: line breaks inside values are written as CHAR(13) and CHAR(10).
+        /// </summary>
+        private static void AppendScriptLine(StringBuilder script, BaseOperation operation)
+        {
+            string line = operation.GenerateScript().TrimEnd('\r', '\n');
+            script.AppendLine(line.Replace("\r", "' + CHAR(13) + '").Replace("\n", "' + CHAR(10) + '"));
         }
 
         private void ZipScriptFile(string path, string zipPath)

@@ -73,6 +73,7 @@ namespace DataGenerator.ViewModel.DefinedValues
             }
 
             var newElement = GetElementFromVM();
+            newElement.Id = 0;
             DataAccess.Create(newElement);
 
             ReloadData();

@@ -84,9 +84,8 @@ namespace DataGenerator.Processes
                 //Skip columns whose values are already generated and cached
                 if (columnVM.IsAllPKDataGeneratedAndCached) { continue; }
 
-                //Generate the data for this column
-                int numberOfRowsLoadedByCG = data.GetNumberOfRowsGeneratedByCg(columnVM);
-                int numberOfRowsToActuallyGenerateForColumn = data.NumberOfDataToGenerate - numberOfRowsLoadedByCG;
+                //Generate the data for this column, rows of custom generators included: values are read by the row's batch index
+                int numberOfRowsToActuallyGenerateForColumn = data.NumberOfDataToGenerate;
 
                 if (numberOfRowsToActuallyGenerateForColumn > 0)
                     columnVM.GenerateBatchValues(numberOfRowsToActuallyGenerateForColumn);

@@ -265,7 +265,7 @@ namespace DataLoaders.Sql
                 }
                 if (values.ContainsKey("duration"))
                 {
-                    resultRow.Duration = TimeSpan.FromMilliseconds(int.Parse(values["duration"]));
+                    resultRow.Duration = TimeSpan.FromMilliseconds(int.Parse(values["duration"]) / 1000.0);
                 }
                 if (values.ContainsKey("object_name"))
                 {
@@ -344,6 +344,7 @@ namespace DataLoaders.Sql
                 if (offsetEnd == -1)
                 {
                     offsetEnd = result.SqlText.Length;
+                    result.SqlTextStatement = result.SqlText.Substring(offsetStart / 2);
                 }
                 else
                 {

@@ -537,9 +537,9 @@ namespace DataGenerator.ViewModel.DefinedValues
             {
                 Columns =
                 {
-                    GetColumnHeader(0, EnumDictionaryColumn.Id, ColumnDataType.NumericType),
-                    GetColumnHeader(1, EnumDictionaryColumn.Value, ColumnDataType.StringValueType),
-                    GetColumnHeader(2, EnumDictionaryColumn.Description, ColumnDataType.StringValueType)
+                    GetColumnHeader(0, EnumDictionaryColumn.Id, ColumnDataType.Int),
+                    GetColumnHeader(1, EnumDictionaryColumn.Value, ColumnDataType.NVarChar),
+                    GetColumnHeader(2, EnumDictionaryColumn.Description, ColumnDataType.NVarChar)
                 }
             };
         }

@@ -49,8 +49,6 @@ namespace SharedComponents.Common.Enums
         Udtt,
         Integer,
         Number,
-        NumericType,
-        StringValueType,
         FileContent,
         ByteArrayDataAsString,
         ByteArrayDataAsPath
