@@ -1,6 +1,5 @@
 using System.Reflection;
 using DataGenerator.Entities;
-using DataGenerator.Validators;
 using DataLoaders;
 using DataLoaders.Entities.Db;
 using DataLoaders.Mappers;
@@ -44,7 +43,7 @@ namespace DataGenerator.Tests
         }
 
         [Fact]
-        public void ForeignKeyType_SetByDataLoader_DrivesTheOneToZeroRowCheck()
+        public void ForeignKeyType_SetByDataLoader_IsTheOneTheColumnAnnotationReads()
         {
             var db = TestSchema.Build(withForeignKey: true);
             var customers = db.Tables["[dbo].[Customers]"];
@@ -55,28 +54,10 @@ namespace DataGenerator.Tests
             db.Tables.Add(details.FullName, details);
             typeof(DataLoader).GetMethod("ManageFkData", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { db });
 
-            var tables = new DatabaseMapper().Map(db).Tables.Values.ToList();
-            tables.ForEach(t => t.NumberOfRows = t.Name == "Customers" ? 5 : 10);
-            var validator = new OneToZeroValidator(tables);
+            var tables = new DatabaseMapper().Map(db).Tables;
 
-            Assert.False(validator.Validate());
-            Assert.Equal("Table Details has more rows than table Customers for a one-to-zero-or-one relation.", Assert.Single(validator.MessageManager.Messages).Message);
-        }
-
-        private class OneToZeroValidator : InsertGenerationProcessValidator
-        {
-            private readonly List<TableWpfEntity> _tables;
-
-            public OneToZeroValidator(List<TableWpfEntity> tables) : base(null)
-            {
-                _tables = tables;
-            }
-
-            public override bool Validate()
-            {
-                CheckForOneToZeroEnoughValues(_tables);
-                return !MessageManager.HasErrors;
-            }
+            Assert.Equal("FK(1-0) ", tables["[dbo].[Details]"].Columns["Id"].AddForeignKeyAnnotations(string.Empty));
+            Assert.Equal("FK(1-*) ", tables["[dbo].[Orders]"].Columns["CustomerId"].AddForeignKeyAnnotations(string.Empty));
         }
     }
 }

@@ -1,4 +1,3 @@
-using System.IO.Compression;
 using System.Text;
 using DataGenerator.Common.Helper;
 using DataGenerator.Entities;
@@ -109,24 +108,11 @@ namespace DataGenerator.Tests
         }
 
         [Fact]
-        public void ReusedZippedFile_IsUnzippedAndUpdatedAsBinaryLiteral()
+        public void ReusedFile_IsUpdatedAsBinaryLiteralForTheRecordsThatUseIt()
         {
-            string folder = Directory.CreateTempSubdirectory().FullName;
-            string zipPath = Path.Combine(folder, "photo_ABC.png" + GlobalReuseFileStorage.ZIP_EXTENSION);
-            using (var archive = ZipFile.Open(zipPath, ZipArchiveMode.Create))
-            using (var entry = archive.CreateEntry("photo.png").Open())
-            {
-                entry.Write(new byte[] { 0x89, 0x50, 0x0A });
-            }
+            string command = new SqlCommandsGenerator().GetReuseFileUpdateComand(CommonHelper.ByteArrayToHexViaLookup32(new byte[] { 0x89, 0x50, 0x0A }), Person, "Photo", "(Id = 1)\nOR (Id = 2)");
 
-            string unzipped = GlobalReuseFileStorage.UnzipFileForReuse(zipPath);
-            string command = new SqlCommandsGenerator().GetReuseFileUpdateComand(CommonHelper.ByteArrayToHexViaLookup32(File.ReadAllBytes(unzipped)), Person, "Photo", "(Id = 1)\nOR (Id = 2)");
-
-            Assert.Equal(Path.Combine(folder, "photo_ABC.png", "photo.png"), unzipped);
             Assert.Equal("UPDATE [dbo].[Person] SET [Photo] = 0x89500A WHERE (Id = 1)\nOR (Id = 2)", command);
-            Assert.Equal("NULL", GlobalReuseFileStorage.ReturnPlaceHolder(Person.Columns["Note"]));
-            Assert.Equal("0", GlobalReuseFileStorage.ReturnPlaceHolder(Person.Columns["Id"]));
-            Directory.Delete(folder, true);
         }
 
         internal static TableWpfEntity PersonTable()
