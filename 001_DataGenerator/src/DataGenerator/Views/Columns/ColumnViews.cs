@@ -62,4 +62,12 @@ namespace DataGenerator.Views.Columns
             noGeneratorText.Visibility = Visibility.Visible;
         }
     }
+
+    // Columns whose values are not generated
+
+    public class ComputedColumnDetailView : NotSupportedView { }
+
+    public class RowVersionColumnDetailView : NotSupportedView { }
+
+    public class SystemVersionedColumnDetailView : NotSupportedView { }
 }

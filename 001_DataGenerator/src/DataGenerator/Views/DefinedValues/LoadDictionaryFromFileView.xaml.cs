@@ -5,11 +5,14 @@ using DataGenerator.ViewModel.DefinedValues;
 
 namespace DataGenerator.Views.DefinedValues
 {
-    public partial class LoadDictionaryFromCsvFileView
+    /// <summary>
+    /// Dictionary import from a file, shared by the txt, csv and Excel imports (LoadDictionaryFromFileViews.cs)
+    /// </summary>
+    public partial class LoadDictionaryFromFileView
     {
-        public LoadDictionaryFromCsvFileViewModel ViewModel => DataContext as LoadDictionaryFromCsvFileViewModel;
+        public LoadDictionaryFromFileViewModel ViewModel => DataContext as LoadDictionaryFromFileViewModel;
 
-        public LoadDictionaryFromCsvFileView()
+        public LoadDictionaryFromFileView()
         {
             InitializeComponent();
         }
