@@ -24,7 +24,7 @@ namespace DataGenerator.ViewModel.Flyouts
         private bool _SendTelemetry;
         private bool _IsActivating;
         private string _LicenceType;
-        private Visibility _UseParallelismVisibility;
+        private Visibility _UseParallelismVisibility = Visibility.Collapsed;
         private string _LicenceKey;
         private string _RemoteServerPath;
         private bool _IsBtnActivateEnabled;

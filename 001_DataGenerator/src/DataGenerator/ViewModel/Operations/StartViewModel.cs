@@ -121,6 +121,10 @@ namespace DataGenerator.ViewModel.Operations
         public void AddPooling()
         {
             string conString = ConnectionString ?? string.Empty;
+            if (conString.Length > 0 && !conString.EndsWith(";"))
+            {
+                conString += ";";
+            }
             if (!conString.ToLower().Contains("Min Pool Size".ToLower()))
             {
                 conString += "Min Pool Size=200;";
