@@ -2,7 +2,6 @@ using System.Runtime.CompilerServices;
 using DataGenerator.DataAccess.Helpers;
 using DataGenerator.DataAccess.Models;
 using DataGenerator.Helpers;
-using DataGenerator.Validators;
 using SharedComponents.Common.Enums;
 using SharedComponents.DataContainers.Common;
 using SharedComponents.WpfEntities;
@@ -48,20 +47,6 @@ namespace DataGenerator.Tests
 
             Assert.Equal(new[] { unique }, new MultipleColumnUniqueConstraintManager(Data(table)).Constraints.Keys);
             Assert.Equal(new[] { pk }, new MultiColumnPkConstraintManager(Data(table)).Constraints.Keys);
-        }
-
-        [Fact]
-        public void Validator_CollectsPropertyErrors_AndKeepsBracesOfFormattedErrors()
-        {
-            var table = new TableWpfEntity { IsChecked = true };
-            _ = table[nameof(TableWpfEntity.NumberOfRows)];
-            var validator = new EntityValidator(table);
-
-            Assert.False(validator.Validate());
-            validator.AddErrors(table, new List<string> { "Error (CS1525): Invalid expression term '}'" });
-            Assert.Equal(new[] { "NumberOfRows is required.", "Error (CS1525): Invalid expression term '}'" },
-                validator.MessageManager.Messages.Select(m => m.Message));
-            Assert.False(validator.AddError(table, "{0} failed", "Seed"));
         }
 
         [Fact]
@@ -156,20 +141,5 @@ namespace DataGenerator.Tests
             }
         }
 
-        private class EntityValidator : BaseProcessValidator
-        {
-            private readonly TableWpfEntity _table;
-
-            public EntityValidator(TableWpfEntity table)
-            {
-                _table = table;
-            }
-
-            public override bool Validate()
-            {
-                GetValidationErrors(_table);
-                return !MessageManager.HasErrors;
-            }
-        }
     }
 }

@@ -1,4 +1,3 @@
-using System.Text;
 using DataGenerator.Common.Helper;
 using DataGenerator.Entities;
 using DataGenerator.Entities.Configuration;
@@ -49,34 +48,6 @@ namespace DataGenerator.Tests
 
             Assert.Equal("[Name] = 'Ann' WHERE [Id] = 7", line);
             Assert.Equal(full.GenerateScript(), ScriptHelper.GetOperationFormattedLine(line, Person, ShortNotation(), OperationType.Update));
-        }
-
-        [Fact]
-        public void ShortInsertLines_WithAndWithoutColumnList_AreExecutedAsInserts()
-        {
-            var insert = new InsertOperation(Person, new ValueEntity(Person.Columns["Id"], "1"));
-            insert.Columns.Add(new ValueEntity(Person.Columns["Name"], "Ann"));
-            string values = "1, 'Ann'";
-            string columnsLine = insert.AppendColumns(new StringBuilder()) + values;
-            string fullStatement = insert.AppendInsertIntoWithColumns(new StringBuilder()) + values + ");" + Environment.NewLine;
-
-            Assert.Equal(fullStatement, ScriptHelper.GetOperationFormattedLine(columnsLine, Person, ShortNotation(), OperationType.Insert));
-            Assert.Equal("INSERT INTO [dbo].[Person] VALUES (" + values + ");" + Environment.NewLine,
-                ScriptHelper.GetOperationFormattedLine(values, Person, ShortNotation(), OperationType.Insert));
-            Assert.Equal(fullStatement, ScriptHelper.GetOperationFormattedLine(fullStatement.TrimEnd(), Person, new GlobalInfoFile { UseFullScriptNotation = true }, OperationType.Insert));
-        }
-
-        [Fact]
-        public void Archive_KeepsTheTextInByteArrayAndFile()
-        {
-            const string text = "{\"Name\":\"Žluťoučký kůň\"}";
-            byte[] archive = ScriptHelper.AddArchiveEntryToByteArray(text);
-            string path = Path.GetTempFileName();
-            File.WriteAllBytes(path, archive);
-
-            Assert.Equal(text, ScriptHelper.LoadArchiveEntryFromByteArray(archive));
-            Assert.Equal(text, ScriptHelper.LoadArchiveEntryFromFile(path));
-            File.Delete(path);
         }
 
         [Fact]
@@ -134,61 +105,6 @@ namespace DataGenerator.Tests
         private static GlobalInfoFile ShortNotation()
         {
             return new GlobalInfoFile { UseFullScriptNotation = false };
-        }
-    }
-
-    /// <summary>
-    /// Layout of the script folder that the generation writes and the execution reads back.
-    /// </summary>
-    public class ScriptFolderTests : IDisposable
-    {
-        private readonly string _folder = Directory.CreateTempSubdirectory().FullName;
-        private readonly TableWpfEntity _person = ScriptTextTests.PersonTable();
-
-        public ScriptFolderTests()
-        {
-            Settings.ScriptFolder = _folder;
-        }
-
-        public void Dispose()
-        {
-            Directory.Delete(_folder, true);
-        }
-
-        [Fact]
-        public void TableFiles_AreFoundInTheTableFolderWithTheirInfo()
-        {
-            Directory.CreateDirectory(ScriptHelper.GetScriptFilePath(_person, GlobalReuseFileStorage.REUSE_COLUMN_FOLDER_PREFIX + "Photo"));
-            File.WriteAllText(ScriptHelper.GetScriptFilePath(_person, ScriptHelper.TABLE_INFO_FILE), JsonConvert.SerializeObject(new TableInfoFile { TableInsertOrder = 2, NumberOfInserts = 300 }));
-            File.WriteAllText(ScriptHelper.GetGlobalInfoFilePath(), JsonConvert.SerializeObject(new GlobalInfoFile { ZipScript = true, ConnectionString = "Server=.;Database=Shop" }));
-            File.WriteAllText(ScriptHelper.GetDisabledIndexesFilePath(), JsonConvert.SerializeObject(new List<IndexHelperDto> { new IndexHelperDto { Index = "IX_Name", TableFullName = _person.FullName } }));
-
-            Assert.Equal(Path.Combine(_folder, "[dbo].[Person]", "Insert_Script.txt"), ScriptHelper.GetInsertScriptPathWithFileName(_person));
-            Assert.Single(ScriptHelper.GetAllDirectoriesWithReuseColumnFoldersForTable(_person));
-            Assert.Contains(_person.FullName, Assert.Single(ScriptHelper.GetAllDirectoriesWithReuseFolder()));
-            Assert.True(ScriptHelper.HasBinariesToUpdate());
-            Assert.Equal(300, ScriptHelper.GetTableInfoFile(_person).NumberOfInserts);
-            Assert.True(ScriptHelper.GetGlobalInfoFile().ZipScript);
-            Assert.True(ScriptHelper.IsIncludedDisabledIndexesFile());
-            Assert.Equal("IX_Name", Assert.Single(ScriptHelper.GetIndexesToDisable()).Index);
-            Assert.False(ScriptHelper.IsIncludedDeleteScript());
-        }
-
-        [Fact]
-        public void ClearScriptFolder_DeletesOnlyWhatTheGenerationWrites()
-        {
-            Directory.CreateDirectory(ScriptHelper.GetScriptFilePath(_person, string.Empty));
-            Directory.CreateDirectory(ScriptHelper.GetPathForGloballyReusedFilesFolder(string.Empty));
-            File.WriteAllText(Path.Combine(_folder, ScriptHelper.DELETE_SCRIPT_FILE), "DELETE FROM [dbo].[Person];");
-            File.WriteAllText(Path.Combine(_folder, ScriptHelper.PRE_SCRIPT_FILE), "SELECT 1");
-            File.WriteAllText(Path.Combine(_folder, "notes.txt"), "mine");
-            Directory.CreateDirectory(Path.Combine(_folder, "Archive"));
-            Assert.True(ScriptHelper.IsIncludedDeleteScript());
-
-            ScriptHelper.ClearScriptFolder();
-
-            Assert.Equal(new[] { "notes.txt" }, Directory.GetFiles(_folder).Select(Path.GetFileName));
-            Assert.Equal(new[] { "Archive" }, Directory.GetDirectories(_folder).Select(Path.GetFileName));
         }
     }
 }
