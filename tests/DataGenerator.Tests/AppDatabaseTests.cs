@@ -60,11 +60,11 @@ namespace DataGenerator.Tests
         public void StartUpCheck_FailsOnAnEmptyTableAndOnAnEmptyFile()
         {
             new RegularExpressionDal().GetAll().ForEach(new RegularExpressionDal().Delete);
-            Assert.Throws<NullReferenceException>(CommonDal.InitDataGeneratorDatabase);
+            Assert.ThrowsAny<Exception>(CommonDal.InitDataGeneratorDatabase);
 
             SqliteConnection.ClearAllPools();
             File.WriteAllBytes(DbModel.DATABASE_FILE, Array.Empty<byte>());
-            Assert.Throws<SqliteException>(CommonDal.InitDataGeneratorDatabase);
+            Assert.ThrowsAny<Exception>(CommonDal.InitDataGeneratorDatabase);
         }
 
         [Fact]

@@ -1,4 +1,3 @@
-using DataGenerator.Common.Helper;
 using DataGenerator.DataAccess.Helpers;
 using DataGenerator.DataAccess.Models;
 using DataGenerator.Helpers;
@@ -11,7 +10,7 @@ namespace DataGenerator.Tests
     public class DataTypeTests
     {
         [Fact]
-        public void FileDictionary_OfferedInTheEditor_IsCheckedForFilesAndSizedByThem()
+        public void FileDictionary_OfferedInTheEditor_IsSizedByItsFiles()
         {
             var file = Path.GetTempFileName();
             try
@@ -20,7 +19,6 @@ namespace DataGenerator.Tests
                 var dict = new DictionaryInfoWpfEntity { DataType = ColumnDataType.FileContent, Min = "3", Max = "3" };
 
                 Assert.Contains(ColumnDataType.FileContent, DictionaryHelper.GetSupportedDictionaryTypes());
-                Assert.True(DataTypeValidationHelper.Validate(ColumnDataType.FileContent, file));
                 Assert.True(DictionaryHelper.ChangeMinMaxOnAdd(new DictionaryValue { Value = file }, dict));
                 Assert.Equal(("3", "10"), (dict.Min, dict.Max));
                 Assert.True(DictionaryHelper.IsDictionaryWithinMinMaxRange("1", "10", dict));

@@ -18,10 +18,11 @@ namespace DataGenerator.Tests
             table.UniqueConstraints.Add(Constraint(table, false, "A", "B"));
             var manager = new UniqueManager(Data(table));
 
-            Assert.True(manager.Accept(Row(table, "1", "2")));
-            Assert.False(manager.Accept(Row(table, "1", "2")));
+            Assert.True(manager.AreConstraintsFullfilled(Row(table, "1", "2")));
+            manager.AddTempHashes();
+            Assert.False(manager.AreConstraintsFullfilled(Row(table, "1", "2")));
             Assert.Single(manager.FailedConstraints);
-            Assert.True(manager.Accept(Row(table, "1", "3")));
+            Assert.True(manager.AreConstraintsFullfilled(Row(table, "1", "3")));
         }
 
         [Fact]
@@ -32,9 +33,10 @@ namespace DataGenerator.Tests
             table.Columns["B"].IsChecked = false;
             var manager = new UniqueManager(Data(table));
 
-            Assert.True(manager.Accept(Row(table, "1", "2")));
-            Assert.False(manager.Accept(Row(table, "1", "3")));
-            Assert.False(manager.Accept(Row(table, "1", null)));
+            Assert.True(manager.AreConstraintsFullfilled(Row(table, "1", "2")));
+            manager.AddTempHashes();
+            Assert.False(manager.AreConstraintsFullfilled(Row(table, "1", "3")));
+            Assert.False(manager.AreConstraintsFullfilled(Row(table, "1", null)));
         }
 
         [Fact]
@@ -124,22 +126,15 @@ namespace DataGenerator.Tests
         }
 
         /// <summary>
-        /// Accepts a row the way CheckUniqueConstraintsOnMultipleColumns does when the row fulfils the constraints
+        /// Opens the steps of CheckUniqueConstraintsOnMultipleColumns that load without WPF (its regeneration loop needs InsertViewModel)
         /// </summary>
         private class UniqueManager : MultipleColumnUniqueConstraintManager
         {
             public UniqueManager(TableScriptData data) : base(data) { }
 
-            public bool Accept(RowEntity row)
-            {
-                if (!AreConstraintsFullfilled(row))
-                {
-                    return false;
-                }
-                AddTempHashes();
-                return true;
-            }
-        }
+            public new bool AreConstraintsFullfilled(RowEntity row) => base.AreConstraintsFullfilled(row);
 
+            public new void AddTempHashes() => base.AddTempHashes();
+        }
     }
 }
