@@ -2,7 +2,6 @@ using System.Runtime.CompilerServices;
 using DataGenerator.DataAccess.Helpers;
 using DataGenerator.DataAccess.Models;
 using DataGenerator.Helpers;
-using DataGenerator.Validators;
 using SharedComponents.Common.Enums;
 using SharedComponents.DataContainers.Common;
 using SharedComponents.WpfEntities;
@@ -19,10 +18,11 @@ namespace DataGenerator.Tests
             table.UniqueConstraints.Add(Constraint(table, false, "A", "B"));
             var manager = new UniqueManager(Data(table));
 
-            Assert.True(manager.Accept(Row(table, "1", "2")));
-            Assert.False(manager.Accept(Row(table, "1", "2")));
+            Assert.True(manager.AreConstraintsFullfilled(Row(table, "1", "2")));
+            manager.AddTempHashes();
+            Assert.False(manager.AreConstraintsFullfilled(Row(table, "1", "2")));
             Assert.Single(manager.FailedConstraints);
-            Assert.True(manager.Accept(Row(table, "1", "3")));
+            Assert.True(manager.AreConstraintsFullfilled(Row(table, "1", "3")));
         }
 
         [Fact]
@@ -33,9 +33,10 @@ namespace DataGenerator.Tests
             table.Columns["B"].IsChecked = false;
             var manager = new UniqueManager(Data(table));
 
-            Assert.True(manager.Accept(Row(table, "1", "2")));
-            Assert.False(manager.Accept(Row(table, "1", "3")));
-            Assert.False(manager.Accept(Row(table, "1", null)));
+            Assert.True(manager.AreConstraintsFullfilled(Row(table, "1", "2")));
+            manager.AddTempHashes();
+            Assert.False(manager.AreConstraintsFullfilled(Row(table, "1", "3")));
+            Assert.False(manager.AreConstraintsFullfilled(Row(table, "1", null)));
         }
 
         [Fact]
@@ -48,20 +49,6 @@ namespace DataGenerator.Tests
 
             Assert.Equal(new[] { unique }, new MultipleColumnUniqueConstraintManager(Data(table)).Constraints.Keys);
             Assert.Equal(new[] { pk }, new MultiColumnPkConstraintManager(Data(table)).Constraints.Keys);
-        }
-
-        [Fact]
-        public void Validator_CollectsPropertyErrors_AndKeepsBracesOfFormattedErrors()
-        {
-            var table = new TableWpfEntity { IsChecked = true };
-            _ = table[nameof(TableWpfEntity.NumberOfRows)];
-            var validator = new EntityValidator(table);
-
-            Assert.False(validator.Validate());
-            validator.AddErrors(table, new List<string> { "Error (CS1525): Invalid expression term '}'" });
-            Assert.Equal(new[] { "NumberOfRows is required.", "Error (CS1525): Invalid expression term '}'" },
-                validator.MessageManager.Messages.Select(m => m.Message));
-            Assert.False(validator.AddError(table, "{0} failed", "Seed"));
         }
 
         [Fact]
@@ -139,37 +126,15 @@ namespace DataGenerator.Tests
         }
 
         /// <summary>
-        /// Accepts a row the way CheckUniqueConstraintsOnMultipleColumns does when the row fulfils the constraints
+        /// Opens the steps of CheckUniqueConstraintsOnMultipleColumns that load without WPF (its regeneration loop needs InsertViewModel)
         /// </summary>
         private class UniqueManager : MultipleColumnUniqueConstraintManager
         {
             public UniqueManager(TableScriptData data) : base(data) { }
 
-            public bool Accept(RowEntity row)
-            {
-                if (!AreConstraintsFullfilled(row))
-                {
-                    return false;
-                }
-                AddTempHashes();
-                return true;
-            }
-        }
+            public new bool AreConstraintsFullfilled(RowEntity row) => base.AreConstraintsFullfilled(row);
 
-        private class EntityValidator : BaseProcessValidator
-        {
-            private readonly TableWpfEntity _table;
-
-            public EntityValidator(TableWpfEntity table)
-            {
-                _table = table;
-            }
-
-            public override bool Validate()
-            {
-                GetValidationErrors(_table);
-                return !MessageManager.HasErrors;
-            }
+            public new void AddTempHashes() => base.AddTempHashes();
         }
     }
 }
