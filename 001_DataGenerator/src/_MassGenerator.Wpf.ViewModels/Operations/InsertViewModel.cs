@@ -2047,16 +2047,18 @@ namespace DataGenerator.ViewModel.Operations
 
             if (AreAllTablesAndViewSelected(true))
             {
-                AllTablesSelected = true;
+                _AllTablesSelected = true;
             }
             else if (AreAllTablesAndViewSelected(false))
             {
-                AllTablesSelected = false;
+                _AllTablesSelected = false;
             }
             else
             {
-                AllTablesSelected = null;
+                _AllTablesSelected = null;
             }
+
+            OnPropertyChanged("AllTablesSelected");
         }
 
         private bool AreAllTablesAndViewSelected(bool selected)
