@@ -333,6 +333,7 @@ namespace DataGenerator.Helpers
 
         var tableNodes = GetColumnNodesForTable(t);
         RecalculateCustomGeneratorsLocalOrder(t);
+        tableNodes.Add(t.CustomGeneratorsList);
         FillTableNodesWithTriggers(t, tableNodes);
         t.TreeNodes = new ObservableCollection<ITreeViewElement>(tableNodes);
         (tableNodes[0] as TableActionNodeWpfEntity).SetIsCheckedToDefault();
