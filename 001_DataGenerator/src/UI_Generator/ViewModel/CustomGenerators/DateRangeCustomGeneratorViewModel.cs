@@ -12,7 +12,9 @@ using SharedComponents.Common.Helpers;
 using DataGenerator.ViewModel.Columns;
 using DataGenerator.ViewModel.StartUp;
 using System;
+using System.Collections.Generic;
 using System.Windows;
+using Newtonsoft.Json;
 
 namespace DataGenerator.ViewModel.CustomGenerators
 {
@@ -31,10 +33,14 @@ namespace DataGenerator.ViewModel.CustomGenerators
         #region Methods
 
         public override string GetConfiguration() {
-            return null;
+            return JsonConvert.SerializeObject(new { StartColumn = StartColumnVM.SelectedColumn?.Name, EndColumn = EndColumnVM.SelectedColumn?.Name, DurationColumn = DurationColumnVM.SelectedColumn?.Name });
         }
 
         public override void SetConfiguration(string data) {
+            var columns = JsonConvert.DeserializeObject<Dictionary<string, string>>(data);
+            StartColumnVM.SelectColumnByName(columns["StartColumn"]);
+            EndColumnVM.SelectColumnByName(columns["EndColumn"]);
+            DurationColumnVM.SelectColumnByName(columns["DurationColumn"]);
         }
 
         /// <summary>
