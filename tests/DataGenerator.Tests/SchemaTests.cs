@@ -130,5 +130,16 @@ namespace DataGenerator.Tests
                 Directory.Delete(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Weldarex", db.Server), true);
             }
         }
+
+        [Fact]
+        public void DatabaseMapper_KeepsTheIndexTypeThatDisableAllIndexesFiltersOn()
+        {
+            var db = TestSchema.Build(withForeignKey: false);
+            var orders = db.Tables["[dbo].[Orders]"];
+            orders.Indexes.Add(new IndexEntity { Name = "IX_Note", IndexType = IndexType.NonClustered, Table = orders });
+
+            var index = Assert.Single(new DatabaseMapper().Map(db).Tables["[dbo].[Orders]"].Indexes);
+            Assert.Equal(IndexType.NonClustered, index.IndexType);
+        }
     }
 }

@@ -1285,7 +1285,6 @@ namespace DataGenerator.ViewModel.Operations
         {
             return new List<IndexType>()
             {
-                IndexType.Clustered, 
                 IndexType.NonClusteredColumnStore,
                 IndexType.NonClusteredHash,
                 IndexType.NonClustered,

@@ -272,6 +272,7 @@ namespace DataLoaders.Mappers
                 indexWpf.IsPrimaryKey = index.IsPrimaryKey;
                 indexWpf.IsUnique = index.IsUnique;
                 indexWpf.IsUniqueConstraint = index.IsUniqueConstraint;
+                indexWpf.IndexType = index.IndexType;
                 indexWpf.UserSeeks = index.UserSeeks;
                 indexWpf.UserScans = index.UserScans;
                 indexWpf.UserLookups = index.UserLookups;
