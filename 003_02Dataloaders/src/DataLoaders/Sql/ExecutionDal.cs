@@ -181,6 +181,21 @@ namespace DataLoaders.Sql
                 return CommonHelper.ByteArrayToHexViaLookup32(bytes);
             }
 
+            if (value is bool bit)
+            {
+                return bit ? "1" : "0";
+            }
+
+            if (value is DateTime date)
+            {
+                return date.ToString("yyyyMMdd HH:mm:ss.FFFFFFF", CultureInfo.InvariantCulture);
+            }
+
+            if (value is DateTimeOffset dateWithOffset)
+            {
+                return dateWithOffset.ToString("yyyyMMdd HH:mm:ss.FFFFFFF zzz", CultureInfo.InvariantCulture);
+            }
+
             return Convert.ToString(value, CultureInfo.InvariantCulture);
         }
     }
