@@ -368,8 +368,7 @@ namespace DataGenerator.ViewModel.Generators.StringGen
             for (int j = 0; j < wordLength; j++)
             {
                 var index = Rand.Next(allowedChars.Length);
-                if (allowedChars[index] == '\'') sb.Append("''");
-                else sb.Append(allowedChars[index]);
+                sb.Append(allowedChars[index]);
             }
         }
 
