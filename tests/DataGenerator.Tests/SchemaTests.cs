@@ -1,8 +1,10 @@
 using System.Data.SqlClient;
+using System.Reflection;
 using DataLoaders;
 using DataLoaders.Entities.Db;
 using DataLoaders.Mappers;
 using DataLoaders.SchemaComparison;
+using DataLoaders.Sql;
 using SharedComponents.Common.Enums;
 using SharedComponents.Common.Logging;
 using Xunit;
@@ -129,6 +131,27 @@ namespace DataGenerator.Tests
             {
                 Directory.Delete(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Weldarex", db.Server), true);
             }
+        }
+
+        [Fact]
+        public void DatabaseMapper_KeepsTheIndexTypeThatDisableAllIndexesFiltersOn()
+        {
+            var db = TestSchema.Build(withForeignKey: false);
+            var orders = db.Tables["[dbo].[Orders]"];
+            orders.Indexes.Add(new IndexEntity { Name = "IX_Note", IndexType = IndexType.NonClustered, Table = orders });
+
+            var index = Assert.Single(new DatabaseMapper().Map(db).Tables["[dbo].[Orders]"].Indexes);
+            Assert.Equal(IndexType.NonClustered, index.IndexType);
+        }
+
+        [Fact]
+        public void ReusedValues_AreReadAsLiteralsThatNoServerSettingChanges()
+        {
+            var getStringValue = typeof(ExecutionDal).GetMethod("GetStringValue", BindingFlags.NonPublic | BindingFlags.Static);
+
+            Assert.Equal("1", getStringValue.Invoke(null, new object[] { true }));
+            Assert.Equal("20200115 13:05:07.997", getStringValue.Invoke(null, new object[] { new DateTime(2020, 1, 15, 13, 5, 7, 997) }));
+            Assert.Equal("20200115 13:05:07 -05:00", getStringValue.Invoke(null, new object[] { new DateTimeOffset(2020, 1, 15, 13, 5, 7, TimeSpan.FromHours(-5)) }));
         }
     }
 }

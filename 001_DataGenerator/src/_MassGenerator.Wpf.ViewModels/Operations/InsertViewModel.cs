@@ -1285,7 +1285,6 @@ namespace DataGenerator.ViewModel.Operations
         {
             return new List<IndexType>()
             {
-                IndexType.Clustered, 
                 IndexType.NonClusteredColumnStore,
                 IndexType.NonClusteredHash,
                 IndexType.NonClustered,
@@ -2047,16 +2046,18 @@ namespace DataGenerator.ViewModel.Operations
 
             if (AreAllTablesAndViewSelected(true))
             {
-                AllTablesSelected = true;
+                _AllTablesSelected = true;
             }
             else if (AreAllTablesAndViewSelected(false))
             {
-                AllTablesSelected = false;
+                _AllTablesSelected = false;
             }
             else
             {
-                AllTablesSelected = null;
+                _AllTablesSelected = null;
             }
+
+            OnPropertyChanged("AllTablesSelected");
         }
 
         private bool AreAllTablesAndViewSelected(bool selected)
