@@ -25,14 +25,6 @@ namespace DataGenerator.ViewModel.Generators.StringGen
         };
         public StringDictionaryGeneratorViewModel(StringViewModel columnDetailContentVM) : base(columnDetailContentVM) { }
 
-        public override List<string> GenerateValues(int numberOfRows)
-        {
-            var values = base.GenerateValues(numberOfRows);
-            for (int i = 0; i < values.Count; i++)
-                if (values[i] != null) values[i] = values[i].Replace("'", "''");
-            return values;
-        }
-
         protected override DictionariesViewModel PrepareDictionariesVM()
         {
             var dictionariesVM = base.PrepareDictionariesVM();
