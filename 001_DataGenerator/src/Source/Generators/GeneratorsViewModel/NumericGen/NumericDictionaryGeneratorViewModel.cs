@@ -28,6 +28,10 @@ namespace DataGenerator.ViewModel.Generators.NumericGen
                     case ColumnDataType.BigInt:
                     case ColumnDataType.Float:
                     case ColumnDataType.Numeric:
+                    case ColumnDataType.Decimal:
+                    case ColumnDataType.Money:
+                    case ColumnDataType.SmallMoney:
+                    case ColumnDataType.Real:
                         return new List<ColumnDataType>
                         {
                             ColumnDataType.Char, ColumnDataType.NChar, ColumnDataType.NVarChar, ColumnDataType.VarChar,
