@@ -77,7 +77,7 @@ namespace DataGenerator.ViewModel.Generators.NumericGen
             var minValue = ParentVM.GetMinValue();
             var maxValue = ParentVM.GetMaxValue();
 
-            var roundedValue = Math.Round(newValue, _precision);
+            var roundedValue = Math.Round(newValue, int.Parse(Data.Scale));
             if (IsDecimalType() && roundedValue > _maxIntValue)
             {
                 roundedValue = _maxIntValue;
