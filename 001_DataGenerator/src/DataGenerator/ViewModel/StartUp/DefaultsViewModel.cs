@@ -73,19 +73,17 @@ namespace DataGenerator.ViewModel.StartUp
         public List<DateTimePrecision> TimePrecisionItems => new List<DateTimePrecision>
         {
             DateTimePrecision.Hours,
-            DateTimePrecision.MinutesBeginning,
             DateTimePrecision.Minutes,
-            DateTimePrecision.Seconds
+            DateTimePrecision.Seconds,
+            DateTimePrecision.Milliseconds
         };
 
         [JsonIgnore]
         public List<DateTimePrecision> DateTimePrecisionItems => new List<DateTimePrecision>
         {
-            DateTimePrecision.Hours,
-            DateTimePrecision.MinutesBeginning,
+            DateTimePrecision.Milliseconds,
             DateTimePrecision.Minutes,
-            DateTimePrecision.Seconds,
-            DateTimePrecision.DateBeginning
+            DateTimePrecision.Days
         };
 
         [JsonIgnore]

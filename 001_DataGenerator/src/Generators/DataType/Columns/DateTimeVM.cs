@@ -182,7 +182,6 @@ namespace DataGenerator.ViewModel.Columns
                 case ColumnDataType.SmallDateTime:
                     AllPrecisions = new List<DateTimePrecision>
                     {
-                            DateTimePrecision.Microseconds,
                             DateTimePrecision.Milliseconds,
                             DateTimePrecision.Minutes,
                             DateTimePrecision.Days
@@ -194,8 +193,6 @@ namespace DataGenerator.ViewModel.Columns
                 case ColumnDataType.DateTimeOffset:
                     AllPrecisions = new List<DateTimePrecision>
                 {
-                    DateTimePrecision.OneHundredNanoseconds,
-                    DateTimePrecision.Microseconds,
                     DateTimePrecision.Milliseconds,
                     DateTimePrecision.Minutes,
                     DateTimePrecision.Days
