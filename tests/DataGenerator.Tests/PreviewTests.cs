@@ -1,5 +1,8 @@
+using System.Reflection;
+using System.Runtime.CompilerServices;
 using DataGenerator.Entities;
 using DataGenerator.Operations;
+using DataGenerator.Processes;
 using SharedComponents.Common.Enums;
 using SharedComponents.DataContainers.Common;
 using SharedComponents.WpfEntities;
@@ -53,6 +56,35 @@ namespace DataGenerator.Tests
             var column = new ColumnWpfEntity { Name = name, Type = ColumnDataType.Int, IsChecked = true, Table = table };
             table.Columns.Add(name, column);
             return column;
+        }
+
+        [Fact]
+        public void ColumnPreview_OfSelfReferencingFk_GeneratesThePksOfItsOwnTable()
+        {
+            var table = new TableWpfEntity { Schema = "dbo", Name = "Node" };
+            var id = Column(table, "Id");
+            var parentId = Column(table, "ParentId");
+            id.IsPrimaryKey = true;
+            parentId.IsForeignKey = true;
+            var data = new PreviewDataEntity { NeededColumns = new List<ColumnWpfEntity> { parentId, id }, NeededTables = new List<TableWpfEntity> { table } };
+            var preview = (PkRecordingColumnPreview)RuntimeHelpers.GetUninitializedObject(typeof(PkRecordingColumnPreview));
+
+            typeof(ColumnPreviewProcess).GetMethod("GeneraGeneratePrimaryKeysForPreviewingTables", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(preview, new object[] { data, parentId });
+
+            Assert.Equal(new[] { table }, preview.Tables);
+        }
+
+        /// <summary>
+        /// Column preview that records the tables whose primary keys it would generate
+        /// </summary>
+        private class PkRecordingColumnPreview : ColumnPreviewProcess
+        {
+            public List<TableWpfEntity> Tables;
+
+            public PkRecordingColumnPreview() : base(null, null) { }
+
+            protected override void GeneratePrimaryKeysParallel(List<TableWpfEntity> tables) { Tables = tables; }
         }
     }
 }

@@ -108,7 +108,7 @@ namespace DataGenerator.Processes
                     continue;
                 }
 
-                if (column.IsPrimaryKey) { batchDataTables.Add(table); }
+                if (data.NeededColumns.Any(c => c.Table == table && c.IsPrimaryKey)) { batchDataTables.Add(table); }
             }
 
             GeneratePrimaryKeysParallel(batchDataTables);

@@ -182,7 +182,7 @@ namespace DataGenerator.Processes
 
                     // If there is only one PK that's not required on insert, since its a FK,
                     // we don't need to add columns for preview
-                    if (allPks.Count == 1 && !InsertVM.IsRequiredFK(fk, column))
+                    if (allPks.Count == 1 && column.IsChecked && !InsertVM.IsRequiredFK(fk, column))
                         continue;
 
                     foreach (var pk in GetColumnsNeededForPreviewOfColumns(allPks))
