@@ -34,6 +34,10 @@ namespace DataGenerator.Validators
             }
 
             ValidateViews();
+            foreach (MissingTableWpfEntity missingTable in InsertVM.MissingTables)
+            {
+                AddError(missingTable.Table, "{0}", missingTable.Tooltip);
+            }
             CheckForOneToZeroEnoughValues(tables);
             CheckUniqueValues(tables);
 
