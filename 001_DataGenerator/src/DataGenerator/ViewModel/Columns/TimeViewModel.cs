@@ -97,9 +97,9 @@ namespace DataGenerator.ViewModel.Columns
             AllPrecisions = new List<DateTimePrecision>
             {
                 DateTimePrecision.Hours,
-                DateTimePrecision.MinutesBeginning,
                 DateTimePrecision.Minutes,
-                DateTimePrecision.Seconds
+                DateTimePrecision.Seconds,
+                DateTimePrecision.Milliseconds
             };
             SelectedPrecision = DefaultValues.TimePrecision;
         }
