@@ -1349,14 +1349,14 @@ namespace DataLoaders.Sql
                               OBJECTPROPERTY( [so].[id], 'ExecIsAfterTrigger') AS [isafter],
                               OBJECTPROPERTY( [so].[id], 'ExecIsInsteadOfTrigger') AS [isinsteadof],
                               OBJECTPROPERTY([so].[id], 'ExecIsTriggerDisabled') AS [disabled],
-                              c.[text] AS [Body],
+                              c.[definition] AS [Body],
                               OBJECT_NAME([so].[parent_obj]) as TABLE_NAME,
                               s.[name] AS SCHEMA_NAME,
                               [o].object_id
                        FROM sysobjects AS [so]
                        INNER JOIN sys.objects AS [o] ON [so].id = [o].object_id
 					   INNER JOIN sys.schemas AS [s] ON [o].schema_id = [s].schema_id
-                       INNER JOIN sys.syscomments AS c ON [o].object_id = c.id
+                       INNER JOIN sys.sql_modules AS c ON [o].object_id = c.object_id
                        WHERE [so].[type] = 'TR'";
 
                 using (var cmd = GetSqlCommand(cmdText, conn))
