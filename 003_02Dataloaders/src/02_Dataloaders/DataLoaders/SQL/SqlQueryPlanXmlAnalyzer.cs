@@ -3,6 +3,7 @@ using SharedComponents.DataContainers.SqlContainers;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Xml.Linq;
 
 namespace DataLoaders.Sql
 {
@@ -153,27 +154,18 @@ namespace DataLoaders.Sql
 
         private ColumnReference CreateColumnReference(string section)
         {
-            section = section.Trim('<', '>', '/');
-            string[] parts = section.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-            if (parts.Length < 5)
+            XElement tag = XElement.Parse(section.TrimEnd('>', '/') + "/>");
+            if (tag.Attribute("Database") == null)
             {
                 return null;
             }
 
             var column = new ColumnReference();
-            column.Db = CommonHelper.GetAttributeValue(parts[1]);
-            column.Schema = CommonHelper.GetAttributeValue(parts[2]);
-            column.Table = CommonHelper.GetAttributeValue(parts[3]);
-
-            if (parts.Length == 5)
-            {
-                column.Column = CommonHelper.GetAttributeValue(parts[4]);
-            }
-            else
-            {
-                column.Alias = CommonHelper.GetAttributeValue(parts[4]);
-                column.Column = CommonHelper.GetAttributeValue(parts[5]);
-            }
+            column.Db = (string)tag.Attribute("Database");
+            column.Schema = (string)tag.Attribute("Schema");
+            column.Table = (string)tag.Attribute("Table");
+            column.Alias = (string)tag.Attribute("Alias");
+            column.Column = (string)tag.Attribute("Column");
 
             column.FullName = column.Schema + "." + column.Table + "." + column.Column;
 
