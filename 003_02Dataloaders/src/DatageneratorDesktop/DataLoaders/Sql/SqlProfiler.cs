@@ -381,10 +381,7 @@ namespace DataLoaders.Sql
 
         private string GetSqlText(Dictionary<string, string> values)
         {
-            StringBuilder sb = new StringBuilder(values["sql_text"]);
-            sb.Replace("&gt;", ">");
-            sb.Replace("&lt;", "<");
-            return sb.ToString();
+            return System.Net.WebUtility.HtmlDecode(values["sql_text"]);
         }
 
         private string GetSqlTextHeader(ProfilingQueryStatementWpfEntity result)
