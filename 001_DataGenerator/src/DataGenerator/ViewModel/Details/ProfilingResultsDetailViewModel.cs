@@ -281,7 +281,7 @@ namespace DataGenerator.ViewModel.Details
 
       if(!string.IsNullOrEmpty(UserFilter))
       {
-        filteredData = filteredData.Where(x => x.NTUserName.Contains(UserFilter) || x.UserName.Contains(UserFilter));
+        filteredData = filteredData.Where(x => (x.NTUserName != null && x.NTUserName.Contains(UserFilter)) || x.UserName.Contains(UserFilter));
       }
 
       if(SelectedProcessId != null)
