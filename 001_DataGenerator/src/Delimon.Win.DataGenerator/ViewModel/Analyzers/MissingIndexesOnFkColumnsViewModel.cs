@@ -87,8 +87,8 @@ namespace DataGenerator.ViewModel.Analyzers
 
         private bool IsMultiColumnFk(ColumnWpfEntity column)
         {
-            var fksWithEndOne = _db.ForeignKeys.Where(x => x.EndOneColumn == column).ToList();
-            return fksWithEndOne.Count > 1;
+            var fksWithEndTwo = _db.ForeignKeys.Where(x => x.EndTwoColumn == column).ToList();
+            return fksWithEndTwo.Any(x => x.Group != null);
         }
 
         private void Analyze()
