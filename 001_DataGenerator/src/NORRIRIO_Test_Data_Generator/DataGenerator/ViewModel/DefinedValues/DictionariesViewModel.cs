@@ -298,7 +298,7 @@ namespace DataGenerator.ViewModel.DefinedValues
 
         public void EditDictionaryValue()
         {
-            if (!IsDictionaryValueValid())
+            if (!IsDictionaryValueValid(SelectedDictionaryValue))
             {
                 return;
             }
@@ -653,7 +653,7 @@ namespace DataGenerator.ViewModel.DefinedValues
             return dictionaryValue;
         }
 
-        private bool IsDictionaryValueValid()
+        private bool IsDictionaryValueValid(DictionaryValue editedValue = null)
         {
             if (string.IsNullOrEmpty(DictionaryValue))
             {
@@ -675,7 +675,7 @@ namespace DataGenerator.ViewModel.DefinedValues
                 return false;
             }
 
-            double sumDist = SelectedDictionary.Values.Sum(x => x.Distribution ?? 0) + (this.ValueDistribution ?? 0);
+            double sumDist = SelectedDictionary.Values.Where(x => x != editedValue).Sum(x => x.Distribution ?? 0) + (this.ValueDistribution ?? 0);
             if (sumDist > 100)
             {
                 ShowError(Messages.ValidationDictValueDistributionOver100, sumDist);
