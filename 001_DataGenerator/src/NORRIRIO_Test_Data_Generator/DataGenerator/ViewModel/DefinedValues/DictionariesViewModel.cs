@@ -596,7 +596,7 @@ namespace DataGenerator.ViewModel.DefinedValues
 
             if (this.HideEmptyValues)
             {
-                values = _allDictionaryValues.Where(x => !string.IsNullOrEmpty(x.Value.Trim())).ToList();
+                values = _allDictionaryValues.Where(x => !string.IsNullOrWhiteSpace(x.Value)).ToList();
             }
 
             if (this.UseDistinctValues)
