@@ -78,5 +78,15 @@ namespace DataGenerator.Tests
             Assert.Equal("CustomerId", orderColumn.Column);
             Assert.Equal("[o]", orderColumn.Alias);
         }
+
+        [Fact]
+        public void Dictionary_OfATypeWithoutOrder_IsWithinAnyRange()
+        {
+            foreach (var type in new[] { SharedComponents.Common.Enums.ColumnDataType.Bit, SharedComponents.Common.Enums.ColumnDataType.UniqueIdentifier })
+            {
+                var dict = new DataGenerator.DataAccess.Helpers.DictionaryInfoWpfEntity { DataType = type };
+                Assert.True(DataGenerator.Helpers.DictionaryHelper.IsDictionaryWithinMinMaxRange(null, null, dict));
+            }
+        }
     }
 }

@@ -131,7 +131,7 @@ namespace DataGenerator.Helpers
             else if (IsBinary(dict.DataType))
                 return IsDictionaryWithinMinMaxRange(min, max, dict, ConvertLong);
             else if (IsNotComparableType(dict.DataType))
-                return false;
+                return true;
             else if (dict.DataType == ColumnDataType.FileContent)
                 return IsDictionaryWithinMinMaxRange(min, max, dict, ConvertLong);
             throw new NotSupportedException("Not supported");
