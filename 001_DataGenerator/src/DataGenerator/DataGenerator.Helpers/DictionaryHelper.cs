@@ -387,7 +387,7 @@ namespace DataGenerator.Helpers
             return dataType == ColumnDataType.Binary || dataType == ColumnDataType.Image || dataType == ColumnDataType.TimeStamp || dataType == ColumnDataType.VarBinary;
         }
 
-        private static bool IsString(ColumnDataType dataType)
+        public static bool IsString(ColumnDataType dataType)
         {
             return dataType == ColumnDataType.Char || dataType == ColumnDataType.NChar || dataType == ColumnDataType.NText || dataType == ColumnDataType.NVarChar || dataType == ColumnDataType.Text || dataType == ColumnDataType.VarChar;
         }

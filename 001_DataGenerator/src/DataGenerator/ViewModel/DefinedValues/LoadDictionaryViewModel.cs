@@ -96,7 +96,7 @@ namespace DataGenerator.ViewModel.DefinedValues
                 dictionary.Group = DictionaryGroup;
                 dictionary.DataType = column.SelectedType;
                 dictionary.Name = column.Name;
-                dictionary.Values = GetDictionaryValues(column);
+                dictionary.Values = GetDictionaryValues(column).Where(x => !string.IsNullOrWhiteSpace(x.Value) || DictionaryHelper.IsString(column.SelectedType)).ToList();
                 DictionaryHelper.FillDictionaryWithMinAndMax(dictionary);
                 list.Add(dictionary);
             }

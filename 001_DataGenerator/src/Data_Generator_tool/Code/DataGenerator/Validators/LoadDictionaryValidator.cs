@@ -29,6 +29,7 @@ namespace DataGenerator.Validators
             else
             {
                 columns.ForEach(GetValidationErrors);
+                columns.Where(c => c.Name == null).ToList().ForEach(c => AddError(c, Messages.ErrorRequiredField, nameof(c.Name)));
             }
 
             return !MessageManager.HasErrors;
