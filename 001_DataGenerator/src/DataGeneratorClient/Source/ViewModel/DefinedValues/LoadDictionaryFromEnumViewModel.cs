@@ -806,7 +806,7 @@ namespace DataGenerator.ViewModel.DefinedValues
 
                     try
                     {
-                        entry.Id = (int)enumValue;
+                        entry.Id = Convert.ToInt32(enumValue);
                         entry.Value = Enum.GetName(SelectedEnum.Type, enumValue);
                         entry.Description = GetDescriptionAttribute(enumValue, entry);
                     }
