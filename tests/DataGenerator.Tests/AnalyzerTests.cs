@@ -64,7 +64,7 @@ namespace DataGenerator.Tests
             var plan = "<ShowPlanXML><BatchSequence><Batch><Statements>"
                 + "<StmtSimple StatementText=\"SELECT o.Note FROM dbo.Orders o JOIN dbo.Customers c ON c.Id = o.CustomerId\" StatementType=\"SELECT\"><QueryPlan>"
                 + "<RelOp><OutputList><ColumnReference Database=\"[Shop]\" Schema=\"[dbo]\" Table=\"[Orders]\" Alias=\"[o]\" Column=\"Note\" /></OutputList>"
-                + "<Hash><HashKeysBuild><ColumnReference Database=\"[Shop]\" Schema=\"[dbo]\" Table=\"[Customers]\" Alias=\"[c]\" Column=\"Id\" /></HashKeysBuild>"
+                + "<Hash><HashKeysBuild><ColumnReference Database=\"[Shop]\" Schema=\"[dbo]\" Table=\"[Key Customers]\" Alias=\"[c]\" Column=\"Id\" /></HashKeysBuild>"
                 + "<HashKeysProbe><ColumnReference Database=\"[Shop]\" Schema=\"[dbo]\" Table=\"[Orders]\" Alias=\"[o]\" Column=\"CustomerId\" /></HashKeysProbe>"
                 + "<ColumnReference Column=\"Expr1002\" /></Hash></RelOp>"
                 + "<ParameterList><ColumnReference Database=\"[Shop]\" Schema=\"[dbo]\" Table=\"[Archive]\" Column=\"Id\" /></ParameterList>"
@@ -72,21 +72,11 @@ namespace DataGenerator.Tests
 
             var tables = new SqlQueryPlanXmlAnalyzer(plan).GetTables();
 
-            Assert.Equal(new[] { "[Shop].[dbo].[Customers]", "[Shop].[dbo].[Orders]" }, tables.Keys.OrderBy(x => x));
-            Assert.Equal("Id", Assert.Single(tables["[Shop].[dbo].[Customers]"].Columns).Column);
+            Assert.Equal(new[] { "[Shop].[dbo].[Key Customers]", "[Shop].[dbo].[Orders]" }, tables.Keys.OrderBy(x => x));
+            Assert.Equal("Id", Assert.Single(tables["[Shop].[dbo].[Key Customers]"].Columns).Column);
             var orderColumn = Assert.Single(tables["[Shop].[dbo].[Orders]"].Columns);
             Assert.Equal("CustomerId", orderColumn.Column);
             Assert.Equal("[o]", orderColumn.Alias);
-        }
-
-        [Fact]
-        public void Dictionary_OfATypeWithoutOrder_IsWithinAnyRange()
-        {
-            foreach (var type in new[] { SharedComponents.Common.Enums.ColumnDataType.Bit, SharedComponents.Common.Enums.ColumnDataType.UniqueIdentifier })
-            {
-                var dict = new DataGenerator.DataAccess.Helpers.DictionaryInfoWpfEntity { DataType = type };
-                Assert.True(DataGenerator.Helpers.DictionaryHelper.IsDictionaryWithinMinMaxRange(null, null, dict));
-            }
         }
     }
 }

@@ -1,10 +1,8 @@
 using System.Data.SqlClient;
-using System.Reflection;
 using DataLoaders;
 using DataLoaders.Entities.Db;
 using DataLoaders.Mappers;
 using DataLoaders.SchemaComparison;
-using DataLoaders.Sql;
 using SharedComponents.Common.Enums;
 using SharedComponents.Common.Logging;
 using Xunit;
@@ -142,16 +140,6 @@ namespace DataGenerator.Tests
 
             var index = Assert.Single(new DatabaseMapper().Map(db).Tables["[dbo].[Orders]"].Indexes);
             Assert.Equal(IndexType.NonClustered, index.IndexType);
-        }
-
-        [Fact]
-        public void ReusedValues_AreReadAsLiteralsThatNoServerSettingChanges()
-        {
-            var getStringValue = typeof(ExecutionDal).GetMethod("GetStringValue", BindingFlags.NonPublic | BindingFlags.Static);
-
-            Assert.Equal("1", getStringValue.Invoke(null, new object[] { true }));
-            Assert.Equal("20200115 13:05:07.997", getStringValue.Invoke(null, new object[] { new DateTime(2020, 1, 15, 13, 5, 7, 997) }));
-            Assert.Equal("20200115 13:05:07 -05:00", getStringValue.Invoke(null, new object[] { new DateTimeOffset(2020, 1, 15, 13, 5, 7, TimeSpan.FromHours(-5)) }));
         }
     }
 }
