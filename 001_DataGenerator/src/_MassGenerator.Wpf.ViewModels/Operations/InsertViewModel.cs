@@ -1028,6 +1028,7 @@ namespace DataGenerator.ViewModel.Operations
                 RemoveFromMissingTables(MissingTables[i]);
             }
             ReloadTreeData();
+            ReloadTreeSummary();
         }
 
         public void AddSelectedMissingTables(MissingTableWpfEntity missingTable)
@@ -1040,6 +1041,7 @@ namespace DataGenerator.ViewModel.Operations
             RemoveFromMissingTables(missingTable);
 
             ReloadTreeData();
+            ReloadTreeSummary();
         }
 
 

@@ -9,6 +9,8 @@ using DataGenerator.ViewModel.Generators.Base;
 using SharedComponents.Common.Enums;
 using SharedComponents.DataContainers.Common;
 using SharedComponents.WpfEntities;
+using SharedComponents.WpfEntities.Base;
+using SharedComponents.WpfEntities.Validations;
 using System;
 using System.Collections.Generic;
 using System.Windows;
@@ -71,6 +73,7 @@ namespace DataGenerator.ViewModel.CustomGenerators
 
             Data.Overlaps = true;
             Data.SelectedDistribution = DataDistribution.Uniform;
+            Data.ValidationFunctionHandler = propertyName => this[propertyName];
         }
 
         #endregion Constructors
@@ -79,6 +82,7 @@ namespace DataGenerator.ViewModel.CustomGenerators
 
         public override void SetConfiguration(string data) {
             base.SetConfiguration(data);
+            Data.ValidationFunctionHandler = propertyName => this[propertyName];
             StartColumnVM.SelectColumnByName(Data.StartColumn);
             EndColumnVM.SelectColumnByName(Data.EndColumn);
             DifferenceColumnVM.SelectColumnByName(Data.DifferenceColumn);
@@ -209,6 +213,10 @@ namespace DataGenerator.ViewModel.CustomGenerators
         private void StartColumnVM_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e) {
             if (e.PropertyName == nameof(StartColumnVM.SelectedColumn))
                 ManageNullSectionVisibility();
+        }
+
+        public override ValidationInfo Check(string propName, bool condition = true) {
+            return base.Check(propName, condition, Data.IsValidating ? (BaseNotifyObject)Data : this);
         }
 
         const double DefaultMinRangeLength = 100;
