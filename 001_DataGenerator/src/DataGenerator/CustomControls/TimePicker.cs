@@ -313,7 +313,7 @@ namespace DataGenerator.CustomControls
             if (!clearFirstChar)
                 selection += 1;
 
-            for (int i = selection; i < selection + txtTime.SelectionLength; i++)
+            for (int i = selection; i < txtTime.SelectionStart + txtTime.SelectionLength; i++)
             {
                 Section section = this.Sections.GetSectionByTextIndex(i);
                 if (section == null || section is SeparatorSection)
