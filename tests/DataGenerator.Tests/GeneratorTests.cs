@@ -86,6 +86,7 @@ namespace DataGenerator.Tests
             Assert.False(DictionaryHelper.IsDictionaryWithinMinMaxRange("2020-06-01", null, dict));
             Assert.False(DictionaryHelper.IsDictionaryWithinMinMaxRange(null, "2020-06-01", dict));
             Assert.True(DictionaryHelper.IsDictionaryWithinMinMaxRange("0", "1", new DictionaryInfoWpfEntity { DataType = ColumnDataType.Bit }));
+            Assert.True(DictionaryHelper.IsDictionaryWithinMinMaxRange("0", "1", new DictionaryInfoWpfEntity { DataType = ColumnDataType.Int }));
         }
 
         private static TableWpfEntity Table(params string[] columns)

@@ -283,19 +283,19 @@ namespace DataGenerator.Helpers
             T? minInDict = minMaxConvertMethod(dict.Min);
             T? maxInDict = minMaxConvertMethod(dict.Max);
             bool isDictChanged = false;
-            if (newValueNumber.Value.CompareTo(minInDict.Value) < 0)
+            if (newValueNumber != null && (minInDict == null || newValueNumber.Value.CompareTo(minInDict.Value) < 0))
             {
                 dict.Min = newValueNumber.ToString();
                 isDictChanged = true;
             }
-            if (newValueNumber.Value.CompareTo(maxInDict.Value) > 0)
+            if (newValueNumber != null && (maxInDict == null || newValueNumber.Value.CompareTo(maxInDict.Value) > 0))
             {
                 dict.Max = newValueNumber.ToString();
                 isDictChanged = true;
             }
             if (isDictChanged)
                 return true;
-            if (oldValueNumber.Value.CompareTo(minInDict.Value) == 0 || oldValueNumber.Value.CompareTo(maxInDict.Value) == 0)
+            if (oldValueNumber != null && (minInDict == null || maxInDict == null || oldValueNumber.Value.CompareTo(minInDict.Value) == 0 || oldValueNumber.Value.CompareTo(maxInDict.Value) == 0))
             {
                 FillDictionaryWithMinAndMax(dict);
                 return true;
@@ -323,15 +323,15 @@ namespace DataGenerator.Helpers
             if (!string.IsNullOrEmpty(min))
             {
                 T? minNum = minMaxConvertMethod(min);
-                T minInDict = minMaxConvertMethod(dict.Min).Value;
-                if (minNum != null && minInDict.CompareTo(minNum.Value) < 0)
+                T? minInDict = minMaxConvertMethod(dict.Min);
+                if (minNum != null && minInDict != null && minInDict.Value.CompareTo(minNum.Value) < 0)
                     return false;
             }
             if (!string.IsNullOrEmpty(max))
             {
                 T? maxNum = minMaxConvertMethod(max);
-                T maxInDict = minMaxConvertMethod(dict.Max).Value;
-                if (maxNum != null && maxInDict.CompareTo(maxNum.Value) > 0)
+                T? maxInDict = minMaxConvertMethod(dict.Max);
+                if (maxNum != null && maxInDict != null && maxInDict.Value.CompareTo(maxNum.Value) > 0)
                     return false;
             }
             return true;
