@@ -45,7 +45,7 @@ namespace DataGenerator.ViewModel.Generators.DateTimeGen
         public override BaseGeneratorEntity GetConfiguration()
         {
             base.GetConfiguration();
-            Data.FixedValue = DateFixedValue?.ToString();
+            Data.FixedValue = DateFixedValue?.ToString("o");
 
             return Data;
         }
