@@ -212,7 +212,7 @@ namespace DataGenerator.Helpers
        
         public static string[] GetAllReusedZipFiles()
         {
-            return Directory.GetDirectories(Path.Combine(ScriptHelper.GetPathToScriptFolder(), "GloballyReusedFiles"), $"*.{ZIP_EXTENSION}", SearchOption.TopDirectoryOnly);
+            return Directory.GetFiles(Path.Combine(ScriptHelper.GetPathToScriptFolder(), "GloballyReusedFiles"), $"*{ZIP_EXTENSION}", SearchOption.TopDirectoryOnly);
         }
 
         private static void EnsureDirectory (string path)
@@ -242,18 +242,17 @@ namespace DataGenerator.Helpers
 
             var filePath = Path.Combine(dir, data.FileName) + TXT_EXTENSION;
 
-            if (_fileWithPkValues.ContainsKey(filePath))
+            lock (_fileWithPkValues)
             {
-                _fileWithPkValues[filePath].Add(value);
-            }
-            else
-            {
-                value = value.Substring("OR ".Length);
-                lock (_fileWithPkValues)
+                if (_fileWithPkValues.ContainsKey(filePath))
                 {
+                    _fileWithPkValues[filePath].Add(value);
+                }
+                else
+                {
+                    value = value.Substring("OR ".Length);
                     _fileWithPkValues.Add(filePath, new List<string> { value });
                 }
-                
             }
         }
 
@@ -322,7 +321,10 @@ namespace DataGenerator.Helpers
         {
             var data = new ReuseFileData();
             data.Hash = CommonHelper.GetStringSha256Hash(key).Replace("-", string.Empty);
-            data.AlreadyExist = _fileKeys.Contains(data.Hash);        
+            lock (_fileKeys)
+            {
+                data.AlreadyExist = !_fileKeys.Add(data.Hash);
+            }
             data.OriginalFileName = Path.GetFileNameWithoutExtension(path);
             data.OriginalFileNameWithExtension = Path.GetFileName(path);
             data.Extension = Path.GetExtension(path);
@@ -330,10 +332,6 @@ namespace DataGenerator.Helpers
             data.DestinationPath = ScriptHelper.GetPathForGloballyReusedFilesFolder(data.FileName);
             data.DestinationPathZip = data.DestinationPath + ZIP_EXTENSION;
 
-            if (!data.AlreadyExist)
-            {
-                _fileKeys.Add(data.Hash);
-            }
             return data;
         }
 
