@@ -216,6 +216,10 @@ namespace DataGenerator.Helpers
                 if (_numberOfDataPerGenerator[gen] == 0)
                 {
                     gen = GetNextOrderedGenerator(gen, columnVM.SelectedGeneratorsVMs);
+                    while (gen != null && _numberOfDataPerGenerator[gen] == 0)
+                    {
+                        gen = GetNextOrderedGenerator(gen, columnVM.SelectedGeneratorsVMs);
+                    }
                     indexInGenerator = 0;
                 }
                 else 
