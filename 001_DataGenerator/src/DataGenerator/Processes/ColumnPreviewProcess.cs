@@ -93,7 +93,7 @@ namespace DataGenerator.Processes
             int? tableRowNum = table.NumberOfRows;
             int previewRowNum = data.PreviewSize;
 
-            if (tableRowNum > previewRowNum && tableRowNum != null) { return data.PreviewSize; }
+            if (tableRowNum == null || tableRowNum > previewRowNum) { return data.PreviewSize; }
             else { return (int)tableRowNum; }
         }
 
