@@ -240,7 +240,7 @@ namespace DataGenerator.Processes
             insert.HasDefaultValue = insert.Columns.Count != insertableColumns || insert.Columns.Any(x => x.Column.IsIdentity);
             AppendScriptLine(data.InsertStringBuilder, insert);
 
-            if (update.Wheres.Count > 0)
+            if (update.Wheres.Count > 0 && update.Columns.Count > 0)
             {
                 AppendScriptLine(data.UpdateStringBuilder, update);
             }
