@@ -81,7 +81,7 @@ namespace DataGenerator.ViewModel.DefinedValues
         {
             _loadingData = true;
 
-            var selectedSheetIndex = SelectedSheet?.Id ?? 0;
+            var selectedSheetIndex = SelectedSheet != null && SelectedSheet.Id < result.Tables.Count ? SelectedSheet.Id : 0;
             SheetItems = GetSheets(result);
             SelectedSheet = SheetItems.FirstOrDefault(x => x.Id == selectedSheetIndex);
             var tableData = result.Tables[selectedSheetIndex];
