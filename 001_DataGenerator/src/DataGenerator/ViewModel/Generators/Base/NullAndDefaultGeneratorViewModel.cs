@@ -144,8 +144,8 @@ namespace DataGenerator.ViewModel.Generators.Base
             int percentOfNullValues = GetPercentOfNullValues();
             int percentofDefaultValues = GetPercentOfDefaultValues();
 
-            int numberOfNullIndexes = GetNumberOfIndexesRounded(numberOfRows, percentOfNullValues);
-            int numberOfDefaultIndexes = GetNumberOfIndexesRounded(numberOfRows, percentofDefaultValues);
+            int numberOfNullIndexes = Math.Min(GetNumberOfIndexesRounded(numberOfRows, percentOfNullValues), numberOfRows);
+            int numberOfDefaultIndexes = Math.Min(GetNumberOfIndexesRounded(numberOfRows, percentofDefaultValues), numberOfRows - numberOfNullIndexes);
 
             List<int> rangeOfRows = Enumerable.Range(0, numberOfRows).ToList();
             for (int i = 0; i < numberOfNullIndexes + numberOfDefaultIndexes; i++)
