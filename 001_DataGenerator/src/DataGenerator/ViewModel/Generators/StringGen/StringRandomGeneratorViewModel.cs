@@ -342,7 +342,7 @@ namespace DataGenerator.ViewModel.Generators.StringGen
                 int wordLength = GetWordLength(i, length);
 
                 AppendNextWord(allowedChars, finalStringBuilder, wordLength);
-                i += wordLength;
+                i += Math.Max(wordLength - 1, 0);
 
                 i += AppendWhitespaceInside(finalStringBuilder, length);
             }
