@@ -60,6 +60,11 @@ namespace DataGenerator.Processes
                 columnVM.ClearGeneratedData();
             }
 
+            if (table.CustomGeneratorsList.CustomGenerators == null)
+            {
+                return;
+            }
+
             foreach (CustomGeneratorInfoWpfEntity customGeneratorInfo in table.CustomGeneratorsList.CustomGenerators)
             {
                 IBaseGenerator customGenerator = customGeneratorInfo.CustomGenerator;
