@@ -166,7 +166,7 @@ namespace DataGenerator.ViewModel.StartUp
                 message = message.Substring(0, 1000) + "...";
             }
 
-            return ShowError(ex, section, message);
+            return ShowError(ex, section, "{0}", message);
         }
 
         public bool ShowError(string message, params object[] parameters)
