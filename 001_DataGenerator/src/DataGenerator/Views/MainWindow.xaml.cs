@@ -386,7 +386,7 @@ namespace DataGenerator
         private void MainWindowClosing(object sender, System.ComponentModel.CancelEventArgs e)
         {
             // check if any operation is running (scripts are generated or executed)
-            ExecuteViewModel executeVM = ViewModel.SelectedVM as ExecuteViewModel;
+            ExecuteViewModel executeVM = ViewModel.ExecuteVM;
             if (executeVM == null) { return; }
             if (!executeVM.IsWorking) { return; }
 
