@@ -34,7 +34,7 @@ namespace DataGenerator.ViewModel.Generators.BinaryGen
         public override AverageRecordSizeWpfEntity GetAverageRecordSizeInBytes()
         {
             long minSize = (long)(double.Parse(Data.MinSize) * BYTES_IN_KB);
-            long filesSizeAverage = ((long)(double.Parse(Data.MaxSize) * BYTES_IN_KB) - minSize) / 2;
+            long filesSizeAverage = ((long)(double.Parse(Data.MaxSize) * BYTES_IN_KB) + minSize) / 2;
 
             long median = filesSizeAverage;
             int? numFiles = GetNumberOfFilesForReuse();
@@ -176,7 +176,7 @@ namespace DataGenerator.ViewModel.Generators.BinaryGen
 
         private double GetAverageFileSize()
         {
-            var averageSize = (double.Parse(Data.MaxSize) - double.Parse(Data.MinSize)) / 2;
+            var averageSize = (double.Parse(Data.MaxSize) + double.Parse(Data.MinSize)) / 2;
             return averageSize;
         }
 
@@ -296,7 +296,7 @@ namespace DataGenerator.ViewModel.Generators.BinaryGen
 
         private double GetValueInKB(int value)
         {
-            return value / 1000.0;
+            return value / (double)BYTES_IN_KB;
         }
 
         protected override double CalculateAverageRecordSizeIncludingZipOption(double size)
