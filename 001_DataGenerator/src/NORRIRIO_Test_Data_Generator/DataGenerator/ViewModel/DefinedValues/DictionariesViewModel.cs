@@ -345,7 +345,7 @@ namespace DataGenerator.ViewModel.DefinedValues
             var dict = GetDictionary(true);
             DictionaryDal.Create(dict);
             ReloadDictionaries();
-            SelectedDictionary = Dictionaries.First(x => x.Id == dict.Id);
+            SelectedDictionary = Dictionaries.FirstOrDefault(x => x.Id == dict.Id);
 
             Telemetry.Feature("AddDict", TelemetryGroup.DataType);
         }
@@ -480,7 +480,7 @@ namespace DataGenerator.ViewModel.DefinedValues
             {
                 var numValue = Math.Abs(decimal.Parse(value.Value));
                 decimal truncatedValue = decimal.Truncate(numValue);
-                if (truncatedValue.ToString().Length > precOnLeft)
+                if (truncatedValue != 0 && truncatedValue.ToString().Length > precOnLeft)
                 {
                     return false;
                 }
