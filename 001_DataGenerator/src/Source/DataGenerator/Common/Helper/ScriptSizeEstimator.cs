@@ -145,7 +145,7 @@ namespace DataGenerator.Common.Helper
 
                     if (rowSize.UpdateSize > 0)
                     {
-                        sizeOfAllRows.UpdateSize += ScriptSizeForColumnUpdateIncludingFullNotation(columnVM);
+                        sizeOfAllRows.UpdateSize += ScriptSizeForColumnUpdateIncludingFullNotation(columnVM) * table.NumberOfRows.Value;
                     }
 
                     rowSize.MultiplyAll(table.NumberOfRows.Value);
