@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using DataGenerator.ViewModel.Columns;
 using DataGenerator.ViewModel.Generators.Base;
 using SharedComponents.Common.Helpers;
@@ -151,7 +152,7 @@ namespace DataGenerator.ViewModel.Generators.NumericGen
 
             if (Column.Scale > 0)
             {
-                var minValueStr = "0,";
+                var minValueStr = "0" + CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator;
                 for (int i = 1; i < scale; i++)
                 {
                     minValueStr += "0";
