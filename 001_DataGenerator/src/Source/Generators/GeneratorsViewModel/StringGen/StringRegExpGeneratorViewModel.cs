@@ -100,6 +100,10 @@ namespace DataGenerator.ViewModel.Generators.StringGen
             {
                 Data.ModifiedRegExp = RegExpPattern;
             }
+            else
+            {
+                Data.ModifiedRegExp = null;
+            }
 
             Data.SelectedRegExpId = SelectedRegExpPattern.Id;
             Data.Name = SelectedRegExpPattern.Name;
