@@ -613,7 +613,7 @@ namespace DataGenerator.ViewModel.Details
 			{
 				Type generatorType = GetGeneratorType(genConf.GeneratorType);
 				if (generatorType == null)
-					return;
+					continue;
 				var newGenerator = InitializeGeneratorTemplate(generatorType);
 				newGenerator.SetConfiguration(genConf);
 				SelectedGeneratorsVMs.Add(newGenerator);
