@@ -1256,6 +1256,7 @@ namespace DataGenerator.ViewModel.Operations
 
             if (AllTablesSelected.Value)
             {
+                SelectedTables.Clear();
                 SelectedTables.AddRange(Database.Tables.Values);
             }
             else
