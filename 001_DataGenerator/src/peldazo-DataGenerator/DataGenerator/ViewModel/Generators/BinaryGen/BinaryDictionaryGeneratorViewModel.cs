@@ -112,6 +112,7 @@ namespace DataGenerator.ViewModel.Generators.BinaryGen
 				return 0;
 			}
 			long averageSizeWithoutZip = 0;
+			var existingFileCount = 0;
 			if (SelectedDictionary.DataType == ColumnDataType.FileContent)
 			{
 				foreach (var dictionaryValue in SelectedDictionary.Values)
@@ -120,7 +121,12 @@ namespace DataGenerator.ViewModel.Generators.BinaryGen
 					{
 						var fi = new FileInfo(dictionaryValue.Value);
 						averageSizeWithoutZip += fi.Length;
+						existingFileCount++;
 					}
+				}
+				if (existingFileCount > 0)
+				{
+					averageSizeWithoutZip /= existingFileCount;
 				}
 			}
 			else
