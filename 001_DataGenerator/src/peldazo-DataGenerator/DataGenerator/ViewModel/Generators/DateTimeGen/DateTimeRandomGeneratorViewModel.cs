@@ -349,13 +349,30 @@ namespace DataGenerator.ViewModel.Generators.DateTimeGen
 		private DateTime GetNewDatePart(DateTimeOffset min, DateTimeOffset max)
 		{
 			DateTime newDatePart;
+			var excludeWeekends = Data.ExcludeWeekends && HasWeekdayInRange(min, max);
 			do
 			{
 				var rand = Rand.NextDouble();
 				var diff = (max - min).TotalDays * rand;
 				newDatePart = min.AddDays(diff).Date;
-			} while (Data.ExcludeWeekends && IsWeekendDay(newDatePart));
+			} while (excludeWeekends && IsWeekendDay(newDatePart));
 			return newDatePart;
+		}
+
+		/// <summary>
+		/// Returns true if at least one non weekend day can be drawn between min and max
+		/// </summary>
+		private bool HasWeekdayInRange(DateTimeOffset min, DateTimeOffset max)
+		{
+			var last = max > min ? max.AddTicks(-1).Date : min.Date;
+			for (var dt = min.Date; dt <= last; dt = dt.AddDays(1))
+			{
+				if (!IsWeekendDay(dt))
+				{
+					return true;
+				}
+			}
+			return false;
 		}
 
 		/// <summary>
