@@ -57,10 +57,10 @@ namespace DataGenerator.Tests
         }
 
         [Fact]
-        public void StartUpCheck_FailsOnAnEmptyTableAndOnAnEmptyFile()
+        public void StartUpCheck_PassesOnAnEmptyTableAndFailsOnAnEmptyFile()
         {
             new RegularExpressionDal().GetAll().ForEach(new RegularExpressionDal().Delete);
-            Assert.ThrowsAny<Exception>(CommonDal.InitDataGeneratorDatabase);
+            CommonDal.InitDataGeneratorDatabase();
 
             SqliteConnection.ClearAllPools();
             File.WriteAllBytes(DbModel.DATABASE_FILE, Array.Empty<byte>());

@@ -10,7 +10,7 @@ namespace DataGenerator.DataAccess.Common
         {
             using (var context = new DbModel())
             {
-                Console.WriteLine(context.RegularExpressions.FirstOrDefault().Id);
+                Console.WriteLine(context.RegularExpressions.FirstOrDefault()?.Id);
             }
         }
     }
