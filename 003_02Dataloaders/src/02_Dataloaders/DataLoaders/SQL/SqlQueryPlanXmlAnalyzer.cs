@@ -62,6 +62,7 @@ namespace DataLoaders.Sql
                         }
 
                         stmt.Tables = GetTables(ref i, true).Values.ToList();
+                        i--;
 
                         result.Add(stmt);
                         stmt = null;
