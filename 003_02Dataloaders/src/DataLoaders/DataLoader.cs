@@ -43,9 +43,13 @@ namespace DataLoaders
         {
             var result = new CountHelper();
             string connection = GetConnStringKey(connectionString);
-            if (!_databasesPerConnString.TryGetValue(connection, out var db))
+            DatabaseEntity db;
+            lock (_dbLock)
             {
-                return result;
+                if (!_databasesPerConnString.TryGetValue(connection, out db))
+                {
+                    return result;
+                }
             }
 
             result.AllElements = db.Tables.Count + db.Views.Count;
@@ -76,7 +80,11 @@ namespace DataLoaders
         public static async Task RefreshExistingNumberOfRowsAsync(string connectionString, List<string> fullNameToRefresh = null)
         {
             string connection = GetConnStringKey(connectionString);
-            var db = _databasesPerConnString[connection];
+            DatabaseEntity db;
+            lock (_dbLock)
+            {
+                db = _databasesPerConnString[connection];
+            }
             var dbInfoDal = new DbInformationDal(connectionString);
             fullNameToRefresh = fullNameToRefresh?.Distinct().ToList();
 
@@ -118,7 +126,12 @@ namespace DataLoaders
             }
 
             string connection = GetConnStringKey(tables.Values.First().Db.ConnectionString);
-            foreach (var table in _databasesPerConnString[connection].Tables.Values)
+            DatabaseEntity db;
+            lock (_dbLock)
+            {
+                db = _databasesPerConnString[connection];
+            }
+            foreach (var table in db.Tables.Values)
             {
                 tables[table.FullName].NumberOfExistingRows = table.NumberOfExistingRows;
             }
@@ -132,7 +145,12 @@ namespace DataLoaders
             }
 
             string connection = GetConnStringKey(views.Values.First().Db.ConnectionString);
-            foreach (var view in _databasesPerConnString[connection].Views.Values)
+            DatabaseEntity db;
+            lock (_dbLock)
+            {
+                db = _databasesPerConnString[connection];
+            }
+            foreach (var view in db.Views.Values)
             {
                 views[view.FullName].NumberOfExistingRows = view.NumberOfExistingRows;
             }
