@@ -57,7 +57,7 @@ namespace DataLoaders.Sql
             GetTables(db);
             var triggersTask = Task.Run(() => GetTriggers(db));
             GetColumnsPlaceholders(db);
-            var columnsDetailTask = Task.Run(() => GetColumnsDetails(db));
+            var columnsDetailTask = viewDataTask.ContinueWith(t => GetColumnsDetails(db), TaskScheduler.Default);
             var indexesTask = Task.Run(() => GetIndexes(db));
             var dependentTask = Task.Run(() => GetDependentTables(db));
             var pkUqTask = Task.Run(() => GetPrimaryAndUniqueConstraints(db));
@@ -1395,7 +1395,10 @@ namespace DataLoaders.Sql
             {
                 return;
             }
-            ExtendedLogs.Add($"Could not find parent table '{fullName}' for object {objectType}: '{objectName}'");
+            lock (ExtendedLogs)
+            {
+                ExtendedLogs.Add($"Could not find parent table '{fullName}' for object {objectType}: '{objectName}'");
+            }
         }
 
         private void GetSynonyms(DatabaseEntity db)
