@@ -26,6 +26,19 @@ namespace DataGenerator.Tests
         }
 
         [Fact]
+        public void Script_OfTablesRequiringEachOther_DeletesEachOnce()
+        {
+            var order = Table("Order");
+            var invoice = Table("Invoice");
+            Reference(invoice, "OrderId", order, false);
+            Reference(order, "InvoiceId", invoice, false);
+
+            var model = new DeleteManager().GenerateDeleteScript(new List<TableWpfEntity> { order });
+
+            Assert.Equal(new[] { "DELETE FROM " + invoice.FullName + ";", "DELETE FROM " + order.FullName + ";" }, Lines(model.Script));
+        }
+
+        [Fact]
         public void Script_SetsNullableReferenceToNullBeforeDeletingTheParent()
         {
             var customer = Table("Customer");

@@ -18,6 +18,7 @@ namespace SharedComponents.Common.Logic
 
         private Dictionary<string, TableVariableGroup> _grouppedDepTablesDict;
         private AliasCalculator _aliasCalc = new AliasCalculator();
+        private HashSet<TableWpfEntity> _tablesInDeletePath;
 
         public bool UseTruncate { get; set; }
 
@@ -113,6 +114,7 @@ namespace SharedComponents.Common.Logic
         public DeleteModel GenerateDeleteScript(List<TableWpfEntity> tables)
         {
             _grouppedDepTablesDict = new Dictionary<string, TableVariableGroup>();
+            _tablesInDeletePath = new HashSet<TableWpfEntity>();
             DeleteModel model = new DeleteModel(CreateTableVariableWithGroup(tables.FirstOrDefault(), null));
             GetOperationDuringDelete(tables, model);
             model.DeleteScript = GetDeleteScript(model.GetAllOperations());
@@ -217,7 +219,8 @@ namespace SharedComponents.Common.Logic
         private bool IsGroupContainingDependantTable(List<DeleteDependantTable> tables, DeleteDependantTable newTable)
         {
             List<ForeignKeyWpfEntity> newTableFks = newTable.DeleteOperations.SelectMany(d => d.Fks).ToList();
-            return tables.Any(t => t.TableVariable.Table == newTable.TableVariable.Table && t.DeleteOperations.SelectMany(d => d.Fks).All(f => newTableFks.Contains(f)));
+            return tables.Any(t => t.TableVariable.Table == newTable.TableVariable.Table && t.DeleteOperations.SelectMany(d => d.Fks).All(f => newTableFks.Contains(f))
+                && newTableFks.All(f => t.DeleteOperations.SelectMany(d => d.Fks).Contains(f)));
         }
 
         private bool IsNonNullableHierarchicalRelation(TableVariable tableInfo, DependentTableWpfEntity depTable)
@@ -300,6 +303,10 @@ namespace SharedComponents.Common.Logic
         {
             foreach (TableWpfEntity table in tablesToRemove)
             {
+                if (!_tablesInDeletePath.Add(table))
+                {
+                    continue;
+                }
                 List<TableWpfEntity> tablesToDelete = new List<TableWpfEntity>();
                 foreach (DependentTableWpfEntity dependent in table.DependentTables)
                 {
@@ -326,6 +333,7 @@ namespace SharedComponents.Common.Logic
                     GetOperationDuringDelete(tablesToDelete, model);
                 }
                 AddDeleteOperation(model.Deletes, table);
+                _tablesInDeletePath.Remove(table);
             }
         }
 
@@ -515,7 +523,7 @@ namespace SharedComponents.Common.Logic
                 {
                     return deleteFk;
                 }
-                return deleteInfo.Parent.DeleteOperations.SelectMany(d => d.Fks).FirstOrDefault(x => x.EndTwoColumn == deleteFk.EndOneColumn);
+                return deleteInfo.Parent.DeleteOperations.SelectMany(d => d.Fks).FirstOrDefault(x => x.EndTwoColumn == deleteFk.EndOneColumn) ?? deleteFk;
             }
             return deleteFk;
         }
