@@ -567,7 +567,10 @@ namespace SharedComponents.Common.Logic
                 _correlationCache.Add(key, 0);
             }
             double NOT_IN_COUNT = _infoDal.GetColummNotCorrelatedCount(prop.PkColumn, prop.FkColumn);
-            _correlationCache[key] = NOT_IN_COUNT;
+            lock (_analyzerLock)
+            {
+                _correlationCache[key] = NOT_IN_COUNT;
+            }
         }
 
         public string ValidateUserRelatedTableName()
