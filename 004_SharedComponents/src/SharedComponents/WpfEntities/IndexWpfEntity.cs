@@ -71,9 +71,9 @@ namespace SharedComponents.WpfEntities
             if (result == null)
                 return result;
 
-            if (result > LastUserScan)
+            if (result < LastUserScan)
                 result = this.LastUserScan;
-            if (result > LastUserLookup)
+            if (result < LastUserLookup)
                 result = this.LastUserLookup;
 
 
