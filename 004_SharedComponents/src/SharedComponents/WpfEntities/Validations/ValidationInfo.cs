@@ -180,6 +180,7 @@ namespace SharedComponents.WpfEntities.Validations
                 Error(Messages.ErrorInvalidDoubleNumber, propName);
                 return this;
             }
+            var signedNum = num;
             num = Math.Abs(num);
 
             //999.99m 
@@ -197,10 +198,10 @@ namespace SharedComponents.WpfEntities.Validations
             if (decimalPart.ToString().Length > decimalPartLen)
                 Error(Messages.ErrorInvalidNumericNumber, propName, precision, scale);
 
-            if (from != null && (double)num < from)
+            if (from != null && (double)signedNum < from)
                 Error(Messages.ErrorLowerThan, propName, from);
 
-            if (to != null && (double)num > to)
+            if (to != null && (double)signedNum > to)
                 Error(Messages.ErrorHigherThan, propName, to);
 
             return this;
