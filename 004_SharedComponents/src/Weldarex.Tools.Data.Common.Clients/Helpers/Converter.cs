@@ -194,7 +194,7 @@ namespace SharedComponents.Common.Helpers
             if (day == 0)
                 return timePart;
 
-            return $"{day}.{timePart}";
+            return timePart == null ? $"{day}" : $"{day}.{timePart}";
         }
 
         private static string FormatDate(DateTime date, TimeSpan? offset, int hour, int minute, int second, int millisecond)
