@@ -35,7 +35,7 @@ namespace SharedComponents.Common.Logging
 
         public static void Initialize(string key, string clientKey = null)
         {
-            if (Type != TelemetryType.All) return;
+            if (Type == TelemetryType.None) return;
 
             try
             {
