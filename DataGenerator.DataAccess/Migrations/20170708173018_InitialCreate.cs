@@ -2,7 +2,7 @@ using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Migrations;
 using DataGenerator.DataAccess;
 
-namespace ConsoleApp1.Migrations
+namespace DataGenerator.DataAccess.Migrations
 {
     [DbContext(typeof(DbModel))]
     [Migration("20170708173018_InitialCreate")]
