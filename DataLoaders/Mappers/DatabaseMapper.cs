@@ -304,9 +304,9 @@ namespace DataLoaders.Mappers
                 checkWpf.Table = table;
                 checkWpf.Columns = GetColumns(check.Columns, columns);
 
-                foreach (var viewColumnWpf in checkWpf.Columns)
+                foreach (var columnWpf in checkWpf.Columns)
                 {
-                    viewColumnWpf.CheckConstraints.Add(checkWpf);
+                    columnWpf.CheckConstraints.Add(checkWpf);
                 }
 
                 checkWpf.Group = check.Group;

@@ -55,9 +55,9 @@ namespace DataLoaders.SchemaComparison
                     if (colChanges.Count > 0)
                         schmDiffs.AddRange(colChanges);
 
-                    var konChanges = CompareElements( oldTable, DbElementType.ForeignKey, oldTable.ForeignKeys, newTable.ForeignKeys);
-                    if (konChanges.Count > 0)
-                        schmDiffs.AddRange(konChanges);
+                    var fkChanges = CompareElements( oldTable, DbElementType.ForeignKey, oldTable.ForeignKeys, newTable.ForeignKeys);
+                    if (fkChanges.Count > 0)
+                        schmDiffs.AddRange(fkChanges);
 
                     var checkChanges = CompareElements( oldTable, DbElementType.CheckConstraint, oldTable.CheckConstraints, newTable.CheckConstraints);
                     if (checkChanges.Count > 0)
