@@ -256,8 +256,7 @@ namespace DataLoaders
 
         public static string GetEfCachePath(DatabaseEntity db)
         {
-            var path = GetCachePath(db);
-            return Path.Combine(path, "EF");
+            return Path.Combine(GetCachePath(db), "EF");
         }
 
         public static string GetCachePath(DatabaseEntity db)

@@ -10,7 +10,7 @@ namespace DataGenerator.DataAccess.Common
         {
             using (var context = new DbModel())
             {
-                var qry = context.Connections.OrderByDescending(c => c.LastUsed)
+                return context.Connections.OrderByDescending(c => c.LastUsed)
                     .Select(c => new
                     {
                         c.ConnectionString,
@@ -28,7 +28,6 @@ namespace DataGenerator.DataAccess.Common
                         Name = x.Name,
                         IsAnalysisMode = x.IsAnalysisMode
                     }).ToList();
-                return qry;
             }
         }
     }

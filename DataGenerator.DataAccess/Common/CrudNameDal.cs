@@ -10,8 +10,7 @@ namespace DataGenerator.DataAccess.Common
         {
             using (var ctx = new DbModel())
             {
-                var res = ctx.Set<T>().Where(x => x.Id != value.Id && x.Name == value.Name).Count();
-                return res == 0;
+                return ctx.Set<T>().Where(x => x.Id != value.Id && x.Name == value.Name).Count() == 0;
             }
         }
     }

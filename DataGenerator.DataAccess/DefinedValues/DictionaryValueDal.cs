@@ -25,7 +25,7 @@ namespace DataGenerator.DataAccess.DefinedValues
                                 WHERE {nameof(DictionaryValue.DictionaryId)} = @dictionaryId";
 
             var sqlBuilder = new SqliteConnectionStringBuilder();
-            sqlBuilder.DataSource = "DataGenerator.db";
+            sqlBuilder.DataSource = DbModel.DATABASE_FILE;
             using (var connection = new SqliteConnection(sqlBuilder.ConnectionString))
             {
                 connection.Open();

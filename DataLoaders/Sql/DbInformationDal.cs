@@ -716,8 +716,7 @@ namespace DataLoaders.Sql
 
         private void FillWithSystemVersionedInfo(SqlDataReader reader, TableEntity table)
         {
-            var temporalType = reader.GetByte(reader.GetOrdinal("Temporal_type"));
-            table.TemporalType = (TemporalType)temporalType;
+            table.TemporalType = (TemporalType)reader.GetByte(reader.GetOrdinal("Temporal_type"));
         }
 
         private bool IsTemporaryTable(string tableName)
@@ -1201,8 +1200,7 @@ namespace DataLoaders.Sql
 
                         if (db.VersionYear >= 2016)
                         {
-                            var generatedType = reader.GetByte(reader.GetOrdinal("generated_always_type"));
-                            column.GeneratedAlwaysType = (GeneratedAlwaysType)generatedType;
+                            column.GeneratedAlwaysType = (GeneratedAlwaysType)reader.GetByte(reader.GetOrdinal("generated_always_type"));
                         }
                     }
                 }

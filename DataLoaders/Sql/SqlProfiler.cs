@@ -475,8 +475,7 @@ namespace DataLoaders.Sql
                     {
                         while (reader.Read())
                         {
-                            var data = reader.GetString(0);
-                            result.Add(data);
+                            result.Add(reader.GetString(0));
                         }
                     }
                 }
