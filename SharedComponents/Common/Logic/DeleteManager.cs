@@ -673,8 +673,7 @@ namespace SharedComponents.Common.Logic
             }
             sbVariables.Append("SELECT DISTINCT ");
             AppendPrimaryKeysWithAlias(deleteInfo, sbVariables);
-            string from = GetFromClause(deleteInfo.TableVariable);
-            sbVariables.Append(from);
+            sbVariables.Append(GetFromClause(deleteInfo.TableVariable));
         }
 
         private string GetFromClause(TableVariable tableVariable)

@@ -656,8 +656,7 @@ namespace SharedComponents.Common.Logic
             }
             string key = GetProposedFkCorrelationKey(prop);
             double value = _correlationCache[key];
-            var res = Math.Floor(((prop.FkColumn.NumberOfUniqueValues - value) / prop.FkColumn.NumberOfUniqueValues) * 100 * 100) / 100;
-            return res;
+            return Math.Floor(((prop.FkColumn.NumberOfUniqueValues - value) / prop.FkColumn.NumberOfUniqueValues) * 100 * 100) / 100;
         }
 
         private void CacheColumnStats(ColumnWpfEntity column)
@@ -973,9 +972,9 @@ namespace SharedComponents.Common.Logic
                 {
                     if (GetTableByHint(suspect) == null)
                     {
-                        foreach (string fk in _userRelatedColumnNameEndings)
+                        foreach (string ending in _userRelatedColumnNameEndings)
                         {
-                            if (suspect.CompareName.EndsWith(fk, StringComparison.Ordinal))
+                            if (suspect.CompareName.EndsWith(ending, StringComparison.Ordinal))
                             {
                                 AddProposedFk(proposed, suspect, pkHint, MissingFkMatch.UserRelated);
                                 break;
@@ -1021,8 +1020,7 @@ namespace SharedComponents.Common.Logic
             {
                 foreach (var fk in pk.ReferencedBy)
                 {
-                    string nameTwo = fk.MissingFkCompareName;
-                    if (IsColumnPointingToUserTable(nameTwo))
+                    if (IsColumnPointingToUserTable(fk.MissingFkCompareName))
                     {
                         if (withFkCount.ContainsKey(pk.Column))
                         {

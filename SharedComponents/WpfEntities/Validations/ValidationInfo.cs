@@ -269,8 +269,7 @@ namespace SharedComponents.WpfEntities.Validations
             if (Errors.Count > 0)
                 return;
 
-            var errValue = string.Format(message, parameters);
-            Errors.Add(errValue);
+            Errors.Add(string.Format(message, parameters));
         }
 
         public ValidationInfo BiggerTime(TimeSpan? timeFrom, string fromPropertyName)
