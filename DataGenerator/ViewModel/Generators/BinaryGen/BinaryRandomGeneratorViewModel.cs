@@ -36,24 +36,24 @@ namespace DataGenerator.ViewModel.Generators.BinaryGen
             long minSize = (long)(double.Parse(Data.MinSize) * BYTES_IN_KB);
             long filesSizeAverage = ((long)(double.Parse(Data.MaxSize) * BYTES_IN_KB) + minSize) / 2;
 
-            long median = filesSizeAverage;
+            long averageFileSize = filesSizeAverage;
             int? numFiles = GetNumberOfFilesForReuse();
             if (numFiles.HasValue && ParentVM.ReuseAndGenerateOnUpdate)
             {
                 ReuseSizeHelper colsReusingFiles = GetNumberOfColumnsReusingFiles();
                 if (colsReusingFiles.NumberOfColumns > 1 && colsReusingFiles.FilesDifference > 0)
                 {
-                    median = filesSizeAverage * colsReusingFiles.FilesDifference;
-                    median += filesSizeAverage * (numFiles.Value - colsReusingFiles.FilesDifference)
+                    averageFileSize = filesSizeAverage * colsReusingFiles.FilesDifference;
+                    averageFileSize += filesSizeAverage * (numFiles.Value - colsReusingFiles.FilesDifference)
                               / colsReusingFiles.NumberOfColumns;
                 }
                 else
                 {
-                    median = filesSizeAverage * numFiles.Value / colsReusingFiles.NumberOfColumns;
+                    averageFileSize = filesSizeAverage * numFiles.Value / colsReusingFiles.NumberOfColumns;
                 }
             }
 
-            return ParentVM.CalculateAverageBinaryRecordSizeIncludingReusedFiles(median, this);
+            return ParentVM.CalculateAverageBinaryRecordSizeIncludingReusedFiles(averageFileSize, this);
         }
         
         private class ReuseSizeHelper

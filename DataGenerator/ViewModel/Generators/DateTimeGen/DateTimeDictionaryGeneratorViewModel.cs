@@ -66,9 +66,9 @@ namespace DataGenerator.ViewModel.Generators.DateTimeGen
         public override int GetNumberOfUniqueValues()
         {
             HashSet<string> retVal = new HashSet<string>();
-            foreach (DictionaryValue bin in SelectedDictionary.Values)
+            foreach (DictionaryValue dictionaryValue in SelectedDictionary.Values)
             {
-                string newValue = Converter.ParseUniversalDateTime(bin.Value, ParentVM.SelectedPrecision);
+                string newValue = Converter.ParseUniversalDateTime(dictionaryValue.Value, ParentVM.SelectedPrecision);
                 if (retVal.Contains(newValue))
                 {
                     continue;

@@ -69,8 +69,8 @@ namespace DataGenerator.ViewModel.Generators.DateTimeGen
 		/// <returns></returns>
 		public override AverageRecordSizeWpfEntity GetAverageRecordSizeInBytes()
 		{
-			var offsetCorrection = ParentVM.CalculateAverageDateTimeRecordSizeIncludingPrecision();
-			return CalculateAverageInsertSizeIncludingNullsAndDefaults(offsetCorrection);
+			var recordSize = ParentVM.CalculateAverageDateTimeRecordSizeIncludingPrecision();
+			return CalculateAverageInsertSizeIncludingNullsAndDefaults(recordSize);
 		}
 
 		#endregion
@@ -168,10 +168,10 @@ namespace DataGenerator.ViewModel.Generators.DateTimeGen
 		/// </summary>
 		private DateTimeOffset GetDefaultMinValue()
 		{
-			var calculatedMaxValue = ParentVM.GetMinValue().Value;
-			if (DefaultValues.DateTimeMinValue < calculatedMaxValue)
+			var calculatedMinValue = ParentVM.GetMinValue().Value;
+			if (DefaultValues.DateTimeMinValue < calculatedMinValue)
 			{
-				return calculatedMaxValue;
+				return calculatedMinValue;
 			}
 			return DefaultValues.DateTimeMinValue;
 		}
@@ -208,19 +208,19 @@ namespace DataGenerator.ViewModel.Generators.DateTimeGen
 		/// </summary>
 		private double GetTotalDifferenceBetweenDates()
 		{
-			var totalDays = GetTimeSpanBetweenFromTo();
+			var timeSpanBetweenDates = GetTimeSpanBetweenFromTo();
 			switch (ParentVM.SelectedPrecision)
 			{
 				case DateTimePrecision.Milliseconds:
-					return totalDays.TotalMilliseconds;
+					return timeSpanBetweenDates.TotalMilliseconds;
 				case DateTimePrecision.Seconds:
-					return totalDays.TotalSeconds;
+					return timeSpanBetweenDates.TotalSeconds;
 				case DateTimePrecision.Minutes:
-					return totalDays.TotalMinutes;
+					return timeSpanBetweenDates.TotalMinutes;
 				case DateTimePrecision.Hours:
-					return totalDays.TotalHours;
+					return timeSpanBetweenDates.TotalHours;
 				case DateTimePrecision.Days:
-					return totalDays.TotalDays;
+					return timeSpanBetweenDates.TotalDays;
 				default:
 					return 0;
 			}
