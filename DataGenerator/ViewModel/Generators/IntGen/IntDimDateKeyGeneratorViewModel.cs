@@ -8,7 +8,6 @@ using DataGenerator.ViewModel.Columns;
 using DataGenerator.ViewModel.Generators.Base;
 using SharedComponents.Common.Enums;
 using SharedComponents.WpfEntities;
-using SharedComponents.WpfEntities.Base;
 using DataGenerator.Resources.Messages;
 using DataGenerator.Resources.Languages;
 using DataGenerator.Helpers;
@@ -24,7 +23,7 @@ namespace DataGenerator.ViewModel.Generators.IntGen
         {
             Data.Begin = new DateTime(1980, 1, 1);
             Data.Finish = new DateTime(2030, 1, 1);
-            ((BaseNotifyObject)Column.Table).PropertyChanged += Table_PropertyChanged;
+            Column.Table.PropertyChanged += Table_PropertyChanged;
         }
 
         #region Properties
@@ -39,7 +38,7 @@ namespace DataGenerator.ViewModel.Generators.IntGen
         public override void RemoveSelectedGenerator()
         {
             base.RemoveSelectedGenerator();
-            ((BaseNotifyObject)Column.Table).PropertyChanged -= Table_PropertyChanged;
+            Column.Table.PropertyChanged -= Table_PropertyChanged;
         }
 
         public override void ClearGeneratedData()
@@ -215,7 +214,7 @@ namespace DataGenerator.ViewModel.Generators.IntGen
 
         private string OnNumberOfRowsValidation(string columnName)
         {
-            ((BaseNotifyObject)Data).OnPropertyChanged(nameof(Data.Finish));
+            Data.OnPropertyChanged(nameof(Data.Finish));
             return base[columnName];
         }
         private string ValidateBegin(string columnName)
