@@ -36,8 +36,7 @@ namespace DataGenerator.ViewModel.Generators
                 {
                     continue;
                 }
-                string newVal = GetNewValue(i);
-                values.Add(newVal);
+                values.Add(GetNewValue(i));
             }
             return values;
         }

@@ -87,7 +87,7 @@ namespace DataGenerator.ViewModel.Generators.BinaryGen
 			{
 				return size;
 			}
-			size *= 0.94;
+			size *= BinaryViewModel.DEFAULT_BINARY_ZIP_COMPRESSION_RATIO;
 			return size;
 		}
 

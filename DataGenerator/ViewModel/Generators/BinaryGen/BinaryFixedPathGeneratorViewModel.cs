@@ -85,8 +85,7 @@ namespace DataGenerator.ViewModel.Generators.BinaryGen
 			PrepareNullAndDefaultIndexes(numberOfRows);
 			for (var i = 0; i < numberOfRows; i++)
 			{
-				var result = TryAddNullAndDefaultValues(values, i);
-				if (!result)
+				if (!TryAddNullAndDefaultValues(values, i))
 				{
 					_newValue = GetNewValue(i);
 					values.Add(_newValue);
@@ -111,7 +110,7 @@ namespace DataGenerator.ViewModel.Generators.BinaryGen
 			{
 				return size;
 			}
-			size *= 0.94;
+			size *= BinaryViewModel.DEFAULT_BINARY_ZIP_COMPRESSION_RATIO;
 			return size;
 		}
 

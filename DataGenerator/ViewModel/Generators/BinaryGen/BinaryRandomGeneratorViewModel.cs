@@ -176,8 +176,7 @@ namespace DataGenerator.ViewModel.Generators.BinaryGen
 
         private double GetAverageFileSize()
         {
-            var averageSize = (double.Parse(Data.MaxSize) + double.Parse(Data.MinSize)) / 2;
-            return averageSize;
+            return (double.Parse(Data.MaxSize) + double.Parse(Data.MinSize)) / 2;
         }
 
         private string GenerateFileWithRandomSize(int minBytes, int maxBytes, int batchIndex, int? numberOfFilesForReuse)

@@ -167,8 +167,7 @@ namespace DataGenerator.ViewModel.Generators.ForeignKeyGen
             _pkIndexWithLevel.Add(new IndexWithLevel(totalIndex, 0));
             _alreadyCreatedRootCount++;
 
-            bool isSelfReferencing = IsSelfReferencingRoot(i);
-            if (isSelfReferencing)
+            if (IsSelfReferencingRoot(i))
             {
                 string pkValue = PkColumnVM.GeneratedAllValues[totalIndex];
                 values.Add(pkValue);

@@ -40,8 +40,7 @@ namespace DataGenerator.ViewModel.Generators.TimeGen
         public override int GetNumberOfUniqueValues()
         {
             var totalDifference = GetTotalDifferenceBetweenDates();
-            var difference = totalDifference > int.MaxValue ? int.MaxValue : (int)totalDifference;
-            return difference;
+            return totalDifference > int.MaxValue ? int.MaxValue : (int)totalDifference;
         }
 
         private double GetTotalDifferenceBetweenDates()
@@ -68,8 +67,7 @@ namespace DataGenerator.ViewModel.Generators.TimeGen
             var totalMilliseconds = (max - min).TotalMilliseconds * randomNumbers;
 
             var finalDate = min.Add(TimeSpan.FromMilliseconds(totalMilliseconds));
-            var value = Converter.ParseToShortestTimeNotation(finalDate, ParentVM.SelectedPrecision);
-            return value;
+            return Converter.ParseToShortestTimeNotation(finalDate, ParentVM.SelectedPrecision);
         }
 
         public override string this[string columnName]
