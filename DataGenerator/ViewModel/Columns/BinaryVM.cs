@@ -83,14 +83,12 @@ namespace DataGenerator.ViewModel.Columns
         {
             if (this.ReuseAndGenerateOnUpdate)
             {
-                long gensavgsize;
                 //it reuses and generates - that means the update size is different from insert size
-                int genavgsize = gen.NumberOfRows.GetValueOrDefault();
-                gensavgsize = averageFileSize;
+                int generatorNumberOfRows = gen.NumberOfRows.GetValueOrDefault();
                 AverageRecordSizeWpfEntity result = new AverageRecordSizeWpfEntity()
                 {
                     InsertSize = GlobalReuseFileStorage.ReturnPlaceHolder(this.Column).Length,
-                    OtherSize = (long)((gensavgsize * 1.07) / genavgsize), //1.07 it includes the 7% that is needed during import - export to folder - import ... deffered so it changes memory
+                    OtherSize = (long)((averageFileSize * 1.07) / generatorNumberOfRows), //1.07 it includes the 7% that is needed during import - export to folder - import ... deffered so it changes memory
                     UpdateSize = new ScriptSizeEstimator().CalculateSizeOfUpdateWhereClauseForPk(this.Column.Table),
                 };
                 //This is to count the scenario, when the record is not found and gets skiped

@@ -164,7 +164,7 @@ namespace DataGenerator.ViewModel.DefinedValues
 
         protected int FillColumnHeaders(string[] lines, DictionaryDataEntity data)
         {
-            var i = 0;
+            var firstDataRowIndex = 0;
             for (int k = 0; k < lines.Length; k++)
             {
                 var valuesInLine = GetValuesInLine(lines[k]).ToList();
@@ -181,11 +181,11 @@ namespace DataGenerator.ViewModel.DefinedValues
                     if (UseFirstRowAsHeader)
                     {
                         column.Name = valuesInLine[j];
-                        i = k + 1; //moving first row for filling data
+                        firstDataRowIndex = k + 1; //moving first row for filling data
                     }
                     else
                     {
-                        i = k; //still using first row for data filling, because first row is not used as header
+                        firstDataRowIndex = k; //still using first row for data filling, because first row is not used as header
                     }
 
                     data.Columns.Add(column);
@@ -194,7 +194,7 @@ namespace DataGenerator.ViewModel.DefinedValues
                 break;
             }
 
-            return i;
+            return firstDataRowIndex;
         }
 
         private void ManageLineColumnsLength(DictionaryRowData row, DictionaryDataEntity data)

@@ -246,13 +246,13 @@ namespace DataGenerator.ViewModel.Details
 			{
 				if (generatorVM is INullAndDefaultGeneratorViewModel)
 				{
-					var type = ((INullAndDefaultGeneratorViewModel)generatorVM);
+					var nullAndDefaultGenerator = ((INullAndDefaultGeneratorViewModel)generatorVM);
 					int num = generatorVM.NumberOfRows.GetValueOrDefault();
 					if (num > 0)
 					{
 						if (Column.Table.NumberOfRows != null)
 						{
-							int percentDefault = type.GetPercentOfDefaultValues();
+							int percentDefault = nullAndDefaultGenerator.GetPercentOfDefaultValues();
 							defaultCnt = defaultCnt + (percentDefault * num) / (int)Column.Table.NumberOfRows;
 						}
 					}
@@ -269,13 +269,13 @@ namespace DataGenerator.ViewModel.Details
 			{
 				if (generatorVM is INullAndDefaultGeneratorViewModel)
 				{
-					var type = ((INullAndDefaultGeneratorViewModel)generatorVM);
+					var nullAndDefaultGenerator = ((INullAndDefaultGeneratorViewModel)generatorVM);
 					int num = generatorVM.NumberOfRows.GetValueOrDefault();
 					if (num > 0)
 					{
 						if (Column.Table.NumberOfRows != null)
 						{
-							int percentNull = type.GetPercentOfNullValues();
+							int percentNull = nullAndDefaultGenerator.GetPercentOfNullValues();
 							nullCnt = nullCnt + (percentNull * num) / (int)Column.Table.NumberOfRows;
 						}
 					}

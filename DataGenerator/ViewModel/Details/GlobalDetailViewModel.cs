@@ -164,16 +164,16 @@ namespace DataGenerator.ViewModel.Details
 
 		private void OnSeedChanged()
 		{
-			Random retval = null;
+			Random random = null;
 			if (Seed != null)
 			{
-				retval = new Random(Seed.Value);
+				random = new Random(Seed.Value);
 			}
 
 			foreach (var table in InsertVM.Database.Tables.Values)
 			{
 				TableDetailViewModel tvm = InsertVM.GetCachedDetailVM<TableDetailViewModel>(table);
-				tvm.Seed = retval?.Next();
+				tvm.Seed = random?.Next();
 			}
 		}
 	}

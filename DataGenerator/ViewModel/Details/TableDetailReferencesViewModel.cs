@@ -148,11 +148,11 @@ namespace DataGenerator.ViewModel.Details
     /// <param name="references">Collection of references</param>
     private void AddFkReference(IEnumerable<ForeignKeyWpfEntity> fks, List<ReferenceWpfEntity> references)
     {
-      var firstFkCol = fks.First();
+      var firstFk = fks.First();
 
-      var reference = new ReferenceWpfEntity(firstFkCol.EndOneTable);
+      var reference = new ReferenceWpfEntity(firstFk.EndOneTable);
 
-      if(firstFkCol.EndOneTable == firstFkCol.EndTwoTable)
+      if(firstFk.EndOneTable == firstFk.EndTwoTable)
       {
         reference.Type = ReferenceType.Self;
       }
