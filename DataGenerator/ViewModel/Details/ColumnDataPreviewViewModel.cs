@@ -1,6 +1,5 @@
 using DataGenerator.Processes;
 using DataLoaders.Entities.Db;
-using SharedComponents.WpfEntities.Base;
 using System.Collections.Generic;
 
 namespace DataGenerator.ViewModel.Details
@@ -32,7 +31,7 @@ namespace DataGenerator.ViewModel.Details
       {
         new ColumnEntity
         {
-          Name = ((CheckNameWpfEntity)ParentVM.Column).Name,
+          Name = ParentVM.Column.Name,
           Type = ParentVM.Column.Type
         }
       };

@@ -11,7 +11,6 @@ using SharedComponents.Common.Enums;
 using SharedComponents.Common.Helpers;
 using SharedComponents.Common.Logging;
 using SharedComponents.WpfEntities;
-using SharedComponents.WpfEntities.Base;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -603,8 +602,7 @@ namespace DataGenerator.ViewModel.Operations
 
         private TableInfoFile RetrieveTableInfoFile(TableWpfEntity table)
         {
-            var tableInfo = ScriptHelper.GetTableInfoFile(table);
-            return tableInfo;
+            return ScriptHelper.GetTableInfoFile(table);
         }
 
         private void ExecuteDisableIndexes()
@@ -662,11 +660,11 @@ namespace DataGenerator.ViewModel.Operations
                 if (splitSchemaAndTable.Length > 1)
                 {
                     tableToAdd.Schema = splitSchemaAndTable[0].Trim('[', ']');
-                    ((CheckNameWpfEntity)tableToAdd).Name = splitSchemaAndTable[1].Trim('[', ']');
+                    tableToAdd.Name = splitSchemaAndTable[1].Trim('[', ']');
                 }
                 else
                 {
-                    ((CheckNameWpfEntity)tableToAdd).Name = folderName.Trim('[', ']');
+                    tableToAdd.Name = folderName.Trim('[', ']');
                 }
                 tableToAdd.NumberOfRows = RetrieveTableInfoFile(tableToAdd).NumberOfInserts;
                 tables.Add(tableToAdd);

@@ -530,7 +530,7 @@ namespace DataGenerator.ViewModel.Operations
             ShowTableDetailInfo = true;
             _AllTablesSelected = false;
 
-            SortingItems = ((TreeSorting[])Enum.GetValues(typeof(TreeSorting))).Cast<TreeSorting>().ToList();
+            SortingItems = ((TreeSorting[])Enum.GetValues(typeof(TreeSorting))).ToList();
             SelectedSorting = SortingItems.First();
 
             _isInitialized = true;
@@ -1758,8 +1758,7 @@ namespace DataGenerator.ViewModel.Operations
 
         private void CreateCachedDetailVieWModels(Entities.SaveConfigurationEntity config)
         {
-            int count = GetEstimatedNumberOfCachedVMs();
-            this._cachedDetailVMs = new Dictionary<string, BaseDetailViewModel>(count);
+            this._cachedDetailVMs = new Dictionary<string, BaseDetailViewModel>(GetEstimatedNumberOfCachedVMs());
 
             CreateAndCacheGlobalDetailViewModel();
             CreateAndCacheProfilingResultsDetailViewModel();
