@@ -104,10 +104,9 @@ namespace DataGenerator.Common.Helper
 
         private double CalculateOverallScriptSizeInMB(AverageRecordSizeWpfEntity size)
         {
-            const double FILES_ARE_COMPRESSING_AROUND_TO = 1048576d;
             const double ESTIMATED_SIZE_OF_NESTED_KEYWORDS_AS_PERCENTAGE = 1.07;
 
-            return (size.InsertSize + size.UpdateSize + size.OtherSize) / FILES_ARE_COMPRESSING_AROUND_TO * ESTIMATED_SIZE_OF_NESTED_KEYWORDS_AS_PERCENTAGE;
+            return (size.InsertSize + size.UpdateSize + size.OtherSize) / (double)BYTES_IN_MB * ESTIMATED_SIZE_OF_NESTED_KEYWORDS_AS_PERCENTAGE;
         }
 
         private AverageRecordSizeWpfEntity CalculateScriptSizeForTables()
@@ -175,8 +174,8 @@ namespace DataGenerator.Common.Helper
                 return 0;
             }
 
-            double percentageOfNotNullRows = GetPercentageOfRowsWithDefaultValues(table, estimatedInsertColumns);
-            if (percentageOfNotNullRows == 0)
+            double percentageOfRowsWithDefaultValues = GetPercentageOfRowsWithDefaultValues(table, estimatedInsertColumns);
+            if (percentageOfRowsWithDefaultValues == 0)
             {
                 return 0;
             }
@@ -188,7 +187,7 @@ namespace DataGenerator.Common.Helper
                 sb.Append($"[{estimatedInsertColumns[i].Name}],");
             }
 
-            double ret = (table.NumberOfRows.Value) * percentageOfNotNullRows / 100 * sb.Length;
+            double ret = (table.NumberOfRows.Value) * percentageOfRowsWithDefaultValues / 100 * sb.Length;
 
             if (Settings.ZipScript)
             {
@@ -207,7 +206,7 @@ namespace DataGenerator.Common.Helper
         /// <returns></returns>
         private double GetPercentageOfRowsWithDefaultValues(TableWpfEntity table, List<ColumnWpfEntity> estimatedInsertColumns)
         {
-            double percentOfNotNull = 0;
+            double percentOfDefaultValues = 0;
 
             foreach (ColumnWpfEntity column in estimatedInsertColumns)
             {
@@ -225,17 +224,17 @@ namespace DataGenerator.Common.Helper
                         }
                     }
 
-                    double intersection = percentOfNotNull * currentColumnPercentOfDefaultValues / 100;
-                    percentOfNotNull = percentOfNotNull + currentColumnPercentOfDefaultValues - intersection;
+                    double intersection = percentOfDefaultValues * currentColumnPercentOfDefaultValues / 100;
+                    percentOfDefaultValues = percentOfDefaultValues + currentColumnPercentOfDefaultValues - intersection;
                 }
             }
 
-            if (percentOfNotNull > 100)
+            if (percentOfDefaultValues > 100)
             {
-                percentOfNotNull = 100;
+                percentOfDefaultValues = 100;
             }
 
-            return percentOfNotNull;
+            return percentOfDefaultValues;
         }
 
         private long ScriptSizeForColumnUpdateIncludingFullNotation(ColumnDetailViewModel columnVM)
