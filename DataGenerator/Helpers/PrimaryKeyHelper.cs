@@ -39,16 +39,15 @@ namespace DataGenerator.Helpers
         /// <returns>Primary keys with their generated values</returns>
         public List<ValueEntity> GetPrimaryKeyValues(TableWpfEntity table, int totalIndex)
         {
-            var dic = new List<ValueEntity>();
+            var pkValues = new List<ValueEntity>();
 
             foreach (var pkCol in GetPKColumnVMs(table))
             {               
                 string valUsed = pkCol.GeneratedAllValues[totalIndex];                
-                var vue = new ValueEntity(pkCol.Column, valUsed);
-                dic.Add(vue);
+                pkValues.Add(new ValueEntity(pkCol.Column, valUsed));
             }
 
-            return dic;
+            return pkValues;
         }
 
         /// <summary>
@@ -58,19 +57,18 @@ namespace DataGenerator.Helpers
         /// <returns>Primary keys VMs</returns>
         public List<ColumnDetailViewModel> GetPKColumnVMs(TableWpfEntity table)
         {
-            List<ColumnDetailViewModel> dic = new List<ColumnDetailViewModel>();
+            List<ColumnDetailViewModel> pkColumnVMs = new List<ColumnDetailViewModel>();
 
             foreach (var pkCol in TableWithPkValues[table])
             {
                 if (pkCol.IsChecked)
                 {
-                    var vm = GetCachedColumnVM(pkCol);
-                    dic.Add(vm);
+                    pkColumnVMs.Add(GetCachedColumnVM(pkCol));
                                         
                 }
 
             }
-            return dic;
+            return pkColumnVMs;
         }
 
         /// <summary>

@@ -133,7 +133,7 @@ namespace DataGenerator.Processes
             {
                 Parallel.ForEach(group.Value, table =>
                 {
-                    var pkWpfColumns = GetPKColumnVMs(table);
+                    var pkColumnVMs = GetPKColumnVMs(table);
 
                     var data = new TableScriptData(table);
                     data.MultipleColumnUniqueConstraintManager = new MultiColumnPkConstraintManager(data);
@@ -141,10 +141,10 @@ namespace DataGenerator.Processes
                     for (int batchIndex = 0; batchIndex < data.NumberOfBatches; batchIndex++)
                     {
                         data.CalculateNumberOfRowsInBatch(batchIndex);
-                        this.GeneratePkBatchValues(pkWpfColumns, data, group.Key);
+                        this.GeneratePkBatchValues(pkColumnVMs, data, group.Key);
                     }
 
-                    pkWpfColumns.ForEach(pk => pk.IsAllPKDataGeneratedAndCached = true);
+                    pkColumnVMs.ForEach(pk => pk.IsAllPKDataGeneratedAndCached = true);
                 });
             }
         }
@@ -204,9 +204,7 @@ namespace DataGenerator.Processes
 
         protected void SetIsPreviewingFlag(bool isPreviewing)
         {
-            var list = this.InsertVM.Database.Tables.Values;
-
-            foreach (var table in list)
+            foreach (var table in this.InsertVM.Database.Tables.Values)
             {
                 foreach (var wpfColumn in table.Columns.Values)
                 {

@@ -49,8 +49,8 @@ namespace DataGenerator.Processes
         {
             var wpfTableColumns = this.GetWpfColumns();
 
-            var table = GenerateDataForTablePreview(data, this.TablePreviewVM.Table, wpfTableColumns);
-            foreach (var row in table)
+            var rows = GenerateDataForTablePreview(data, this.TablePreviewVM.Table, wpfTableColumns);
+            foreach (var row in rows)
             {
                 var previewRow = new PreviewRowData();
 

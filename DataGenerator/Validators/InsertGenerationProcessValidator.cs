@@ -261,9 +261,9 @@ namespace DataGenerator.Validators
         {
             foreach (var gen in columnVM.SelectedGeneratorsVMs)
             {
-                if (gen is INullAndDefaultGeneratorViewModel notNullGenerator)
+                if (gen is INullAndDefaultGeneratorViewModel nullAndDefaultGenerator)
                 {
-                    if (notNullGenerator.GetPercentOfNullValues() + notNullGenerator.GetPercentOfDefaultValues() > 100)
+                    if (nullAndDefaultGenerator.GetPercentOfNullValues() + nullAndDefaultGenerator.GetPercentOfDefaultValues() > 100)
                     {
                         AddError(gen, Messages.ErrorMoreThan100PercentOfNullsAndDefaults, columnVM.Column.Name);
                     }
