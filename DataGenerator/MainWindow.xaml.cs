@@ -329,16 +329,14 @@ namespace DataGenerator
             // clicking on TabItem
             if (e.Source is TabItem tabItem)
             {
-                TabItem selectedItem = e.Source as TabItem;
-                SetTabToSelected(tabControlMain, selectedItem);
+                SetTabToSelected(tabControlMain, tabItem);
                 return;
             }
 
             // When Tab is already opened, leave tabcontrol opened - ignore clicking inside Tab parent
-            if (e.Source is DependencyObject)
+            if (e.Source is DependencyObject clickedElement)
             {
-                DependencyObject parentTab = e.Source as  DependencyObject;
-                TabControl parent = WpfHelper.FindParent<TabControl>(parentTab);
+                TabControl parent = WpfHelper.FindParent<TabControl>(clickedElement);
                 if (parent != null && parent.Equals(tabControlMain)) { return; }
             }
 

@@ -69,7 +69,7 @@ namespace DataGenerator.Helpers
             {
                 return;
             }
-            Generator.Rand = ((ColumnDetailViewModel)Generator.ParentVM).CreateNewRandomIfNeeded(Generator.Rand);
+            Generator.Rand = Generator.ParentVM.CreateNewRandomIfNeeded(Generator.Rand);
 
             ReloadingDataTask = Task.Run
             (
@@ -143,7 +143,7 @@ namespace DataGenerator.Helpers
 
         private void ValidateUniqueFlag(List<string> errors)
         {
-            if (!((ColumnDetailViewModel)Generator.ParentVM).IsUnique)
+            if (!Generator.ParentVM.IsUnique)
             {
                 return;
             }

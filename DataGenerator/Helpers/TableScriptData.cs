@@ -127,7 +127,7 @@ namespace DataGenerator.Helpers
         private void FillCustomGeneratorsNumberOfRowsToGenerate()
         {
             _numberOfDataPerGenerator = new Dictionary<CustomGeneratorDetailViewModel, int>();
-            var insertVM = MainWindowViewModel.Instance.InsertVM as InsertViewModel;
+            var insertVM = MainWindowViewModel.Instance.InsertVM;
             //get number of data to generate for cg for whole operation
             foreach (var cg in Table.CustomGeneratorsList.CustomGenerators)
             {
@@ -266,7 +266,7 @@ namespace DataGenerator.Helpers
         {
             var cgs = Table.CustomGeneratorsList.CustomGenerators.OrderBy(x => x.LocalOrder).ToList();
 
-            var insertVM = MainWindowViewModel.Instance.InsertVM as InsertViewModel;
+            var insertVM = MainWindowViewModel.Instance.InsertVM;
             List<CustomGeneratorDetailViewModel> sortedDetailVMs = new List<CustomGeneratorDetailViewModel>();
             foreach (var cgWpfEntity in cgs)
             {
