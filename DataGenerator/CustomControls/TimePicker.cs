@@ -411,8 +411,7 @@ namespace DataGenerator.CustomControls
                 if (i == indexInSection)
                     currentChars[i] = newChar;
             }
-            var newValueText = new string(currentChars);
-            return newValueText;
+            return new string(currentChars);
         }
 
         private bool ReplaceCharacterIfValid(NumericSection section, char newChar)

@@ -342,8 +342,7 @@ namespace DataGenerator.Helpers
 
                     if (columnVM.Column.Table.NumberOfRows > 0)
                     {
-                        var p = gen.NumberOfRows.GetValueOrDefault();
-                        int genPercent = (int)Math.Round((((double)p / columnVM.Column.Table.NumberOfRows.Value) * 100));
+                        int genPercent = (int)Math.Round((((double)gen.NumberOfRows.GetValueOrDefault() / columnVM.Column.Table.NumberOfRows.Value) * 100));
                         if(generatorPercentRowsSum + genPercent > 100)
                         {
                             genPercent = 100 - generatorPercentRowsSum;

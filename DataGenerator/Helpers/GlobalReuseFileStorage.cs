@@ -212,7 +212,7 @@ namespace DataGenerator.Helpers
        
         public static string[] GetAllReusedZipFiles()
         {
-            return Directory.GetFiles(Path.Combine(ScriptHelper.GetPathToScriptFolder(), "GloballyReusedFiles"), $"*{ZIP_EXTENSION}", SearchOption.TopDirectoryOnly);
+            return Directory.GetFiles(Path.Combine(ScriptHelper.GetPathToScriptFolder(), ScriptHelper.GLOBALLY_REUSED_FILES_FOLDER), $"*{ZIP_EXTENSION}", SearchOption.TopDirectoryOnly);
         }
 
         private static void EnsureDirectory (string path)

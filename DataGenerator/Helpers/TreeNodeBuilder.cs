@@ -153,8 +153,7 @@ namespace DataGenerator.Helpers
         return null;
       }
 
-      var profilingResult = InsertVM.TreeNodes[index] as ProfilingResultWpfEntity;
-      return profilingResult;
+      return InsertVM.TreeNodes[index] as ProfilingResultWpfEntity;
     }
 
     private int GetExpectedIndexOfProfilingResults()
@@ -258,11 +257,10 @@ namespace DataGenerator.Helpers
 
       foreach (var view in views)
       {
-        var v = view;
-        if (!ValidSearchFilter(v.Name))
+        if (!ValidSearchFilter(view.Name))
         {
-          v.IsExpanded = false;
-          v.IsSelected = false;
+          view.IsExpanded = false;
+          view.IsSelected = false;
           continue;
         }
 
@@ -309,7 +307,7 @@ namespace DataGenerator.Helpers
 
         view.TreeNodes = new ObservableCollection<ITreeViewElement>(tablesInView);
 
-        viewsWithNodes.Add(v);
+        viewsWithNodes.Add(view);
       }
 
       viewsWithNodes = SortViewNodes(viewsWithNodes);
@@ -323,22 +321,21 @@ namespace DataGenerator.Helpers
 
       foreach (var table in tables)
       {
-        TableWpfEntity t = table;
-        if (!ValidSearchFilter(t.Name))
+        if (!ValidSearchFilter(table.Name))
         {
-          t.IsExpanded = false;
-          t.IsSelected = false;
+          table.IsExpanded = false;
+          table.IsSelected = false;
           continue;
         }
 
-        var tableNodes = GetColumnNodesForTable(t);
-        RecalculateCustomGeneratorsLocalOrder(t);
-        tableNodes.Add(t.CustomGeneratorsList);
-        FillTableNodesWithTriggers(t, tableNodes);
-        t.TreeNodes = new ObservableCollection<ITreeViewElement>(tableNodes);
+        var tableNodes = GetColumnNodesForTable(table);
+        RecalculateCustomGeneratorsLocalOrder(table);
+        tableNodes.Add(table.CustomGeneratorsList);
+        FillTableNodesWithTriggers(table, tableNodes);
+        table.TreeNodes = new ObservableCollection<ITreeViewElement>(tableNodes);
         (tableNodes[0] as TableActionNodeWpfEntity).SetIsCheckedToDefault();
 
-        tablesWithNodes.Add(t);
+        tablesWithNodes.Add(table);
       }
 
       tablesWithNodes = SortTableNodes(tablesWithNodes);

@@ -91,8 +91,7 @@ namespace DataGenerator.Operations
                 return "NULL";
             }
 
-            var updateValue = update.Value.ToString();
-            return updateValue;
+            return update.Value.ToString();
         }
 
         protected void AppendColumnName(StringBuilder sb, ValueEntity column)

@@ -101,8 +101,7 @@ namespace DataGenerator.Common.Helper
                 </Grid>
             </DataTemplate>";
 
-            var DataTemplate = XamlReader.Load(XmlReader.Create(new StringReader(template))) as DataTemplate;
-            return DataTemplate;
+            return XamlReader.Load(XmlReader.Create(new StringReader(template))) as DataTemplate;
         }
     }
 }

@@ -50,8 +50,7 @@ namespace DataGenerator.Common.Selectors
               </DataTemplate>");
             }
 
-            XmlReader xr = XmlReader.Create(sr);
-            return XamlReader.Load(xr) as DataTemplate;
+            return XamlReader.Load(XmlReader.Create(sr)) as DataTemplate;
         }
     }
 }
